@@ -14,7 +14,7 @@ namespace PeldeRen
         /// an Exception means the call failed. A null ComObject also ends up there, because GetType
         /// throws on it.
         /// </summary>
-        public static object getDefaultProperty(object ComObject, string szProperty, object[] parameters)
+        public static object getDefaultProperty(object ComObject, string szProperty, params object[] parameters)
         {
             try
             {
@@ -27,7 +27,7 @@ namespace PeldeRen
                 return ex;
             }
         }
-        public static object getProperty(object ComObject, string szProperty, object[] parameters)
+        public static object getProperty(object ComObject, string szProperty, params object[] parameters)
         {
             try
             {
@@ -44,7 +44,7 @@ namespace PeldeRen
         {
             return getProperty(ComObject, szProperty, null);
         }
-        public static object setProperty(object ComObject, string szProperty, object[] parameters)
+        public static object setProperty(object ComObject, string szProperty, params object[] parameters)
         {
             try
             {
@@ -59,7 +59,7 @@ namespace PeldeRen
                 return ex;
             }
         }
-        public static object invokeMethod(object ComObject, string szMethod, object[] parameters)
+        public static object invokeMethod(object ComObject, string szMethod, params object[] parameters)
         {
             try
             {

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using Cryptography;
+using static PeldeRen.Cryptography;
 using Microsoft.Win32;
 
 

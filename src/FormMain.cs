@@ -9,7 +9,7 @@ using System.Threading;
 using System.Windows.Forms;
 using PeldeRen.Browsers;
 using PeldeRen.Browsers.Forms;
-using PeldeRen.Settings;
+using static PeldeRen.Settings;
 using InfoBox;
 using Microsoft.Win32;
 using PdfiumViewer;
@@ -127,17 +127,17 @@ namespace PeldeRen {
                 return;
             }
 
-            if (File.Exists(Settings.SettingsFolder + "settings.json.bak")) {
-                File.Copy(Settings.SettingsFolder + @"\settings.json.bak", Settings.SettingsFolder + @"\settings.json");
+            if (File.Exists(SettingsFolder + @"\settings.json.bak")) {
+                File.Copy(SettingsFolder + @"\settings.json.bak", SettingsFolder + @"\settings.json");
                 return;
             }
 
-            var oldSettingsPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\PeldeRen\settings.json";
+            var oldSettingsPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + @"\PeldeRen\settings.json";
             if (!File.Exists(oldSettingsPath)) {
                 return;
             }
 
-            File.Copy(oldSettingsPath, Settings.SettingsFolder + @"\settings.json");
+            File.Copy(oldSettingsPath, SettingsFolder + @"\settings.json");
             // -> setting will be loaded from new location automatically!
         }
 

@@ -407,8 +407,8 @@ namespace PeldeRen
                                 outputStream.Write(buffer, 0, readed);
                                 iDownloadSize = iDownloadSize + readed;
 
-                                double fDownloaded = Convert.ToDouble(iDownloadSize);
-                                double fTotal = Convert.ToDouble(iFileSize);
+                                double fDownloaded = System.Convert.ToDouble(iDownloadSize);
+                                double fTotal = System.Convert.ToDouble(iFileSize);
                                 // With an unknown size, 20480 / -1 * 100 gives -2048000, which is
                                 // clamped to 0. Progress then stays at 0 until the final report.
                                 double fPercentage = fDownloaded / fTotal * 100;

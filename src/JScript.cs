@@ -84,7 +84,7 @@ namespace PeldeRen
             {
                 // Null or a failed lookup yields 0, so a missing property and a real zero look the
                 // same.
-                return Convert.ToDecimal(o);
+                return System.Convert.ToDecimal(o);
             }
             return decimal.Zero;
         }
@@ -99,7 +99,7 @@ namespace PeldeRen
             Object o = getProperty(szProperty, param);
             if (o != null)
             {
-                return Convert.ToInt32(o);
+                return System.Convert.ToInt32(o);
             }
             return 0;
         }
@@ -114,7 +114,7 @@ namespace PeldeRen
             Object o = getProperty(szProperty, param);
             if (o != null)
             {
-                return Convert.ToInt32(o);
+                return System.Convert.ToInt32(o);
             }
             return nDefault;
         }

@@ -13,7 +13,7 @@ namespace PeldeRen
         {
             // Convert.ToUInt32 throws OverflowException for negative values, so callers must pass
             // zero or more.
-            MultiMediaHelper.Beep(Convert.ToUInt32(frequency), Convert.ToUInt32(duration));
+            MultiMediaHelper.Beep(System.Convert.ToUInt32(frequency), System.Convert.ToUInt32(duration));
         }
     }
 }

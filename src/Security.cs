@@ -198,7 +198,7 @@ namespace PeldeRen
 			using (FileStream fs = new FileStream(szFile, FileMode.Open, FileAccess.Read))
 			{
 				byte[] barray = new byte[fs.Length];
-				fs.Read(barray, 0, Convert.ToInt32(fs.Length));
+				fs.Read(barray, 0, System.Convert.ToInt32(fs.Length));
 				using (HashAlgorithm hashAlgorithm = new SHA1Managed())
 				{
 					fs.Position = 0;

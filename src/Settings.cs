@@ -140,6 +140,8 @@ namespace PeldeRen {
 
         public List<Scanner> Scanners { get; set; } = new List<Scanner>();
 
+        public FormSelectScannerSource.ScanSources RememberScanSource { get; set; }
+
         public Dictionary<string, UrlSetting> UrlSettings { get; set; } = new Dictionary<string, UrlSetting>(StringComparer.InvariantCultureIgnoreCase);
 
         public class Environment {

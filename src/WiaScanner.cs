@@ -76,7 +76,7 @@ namespace PeldeRen
         /// request of 600 against a current 300 writes 300. The method returns the temp file paths
         /// in scan order, and returns an empty list when the user cancels device selection.
         /// </summary>
-        public static System.Collections.ArrayList Scan(int hDpi, int vDpi)
+        public static System.Collections.ArrayList Scan(int hDpi, int vDpi, bool useADF)
         {
             device = null;
             System.Collections.ArrayList rgItems = new System.Collections.ArrayList();
@@ -189,8 +189,8 @@ namespace PeldeRen
                 }
             }
 
-            int maxHDpi = Convert.ToInt16(hDpi * 8.25);
-            int maxVDpi = Convert.ToInt16(vDpi * 11.65);
+            int maxHDpi = System.Convert.ToInt16(hDpi * 8.25);
+            int maxVDpi = System.Convert.ToInt16(vDpi * 11.65);
 
             // The second pass writes the final DPI to the optical resolution properties. These are
             // matched by name, so the match depends on the names the driver reports.
@@ -220,17 +220,12 @@ namespace PeldeRen
 
 
 
-            // The source prompt appears only when the device exposes WiaDpsDocumentHandlingSelect.
-            // Cancelling it keeps the flatbed.
-            bool useADF = false;
-            if (feederAvailable)
-                using (var dlg = new FormSelectScannerSource())
-                    if (dlg.ShowDialog() == DialogResult.OK && dlg.SelectedScanSource == FormSelectScannerSource.ScanSources.AutomaticDocumentFeeder)
-                    {
-                        // The ID goes in as its decimal string, "3088".
-                        setValue(WiaProperties.WiaDpsDocumentHandlingSelect.ToString(), "1");
-                        useADF = true;
-                    }
+            // The feeder asked for is used only when the device exposes
+            // WiaDpsDocumentHandlingSelect; otherwise the flatbed scans.
+            useADF = useADF && feederAvailable;
+            if (useADF)
+                // The ID goes in as its decimal string, "3088".
+                setValue(WiaProperties.WiaDpsDocumentHandlingSelect.ToString(), "1");
 
             Com.invokeMethod(dialog, "ShowItemProperties ", new object[] { oItem, false });
 
@@ -284,7 +279,7 @@ namespace PeldeRen
                     if (!useADF)
                         continue;
 
-                    uint dpsStatus = Convert.ToUInt32(Com.getProperty(documentHandlingStatus, "Value"));
+                    uint dpsStatus = System.Convert.ToUInt32(Com.getProperty(documentHandlingStatus, "Value"));
                     if ((dpsStatus & 1u) != 0)
                         keepScanning = true;
                 }

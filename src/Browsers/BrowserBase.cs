@@ -772,6 +772,16 @@ namespace PeldeRen.Browsers
             Close();
         }
 
+        /// <summary>
+        /// Runs this window in a message loop on a thread of its own.
+        /// </summary>
+        public void RunInNewThread(bool background)
+        {
+            var thread = new Thread(() => Application.Run(this)) { IsBackground = background };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+        }
+
         public bool IsClosed { get; set; }
         public StatusStrip StatusBar { get; set; }
 

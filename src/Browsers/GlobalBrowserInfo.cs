@@ -130,7 +130,7 @@ namespace PeldeRen.Browsers
                         break;
                     foreach (var modalWindow in windows)
                     {
-                        modalWindow.BrowserInfo?.CloseDialog(forceClose: true); // must be forcelose otherwise problems
+                        modalWindow.BrowserInfo?.CloseDialog(directClose: true); // must be forcelose otherwise problems
                     }
                 }
             }

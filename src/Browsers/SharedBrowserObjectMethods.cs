@@ -226,9 +226,9 @@ namespace PeldeRen.Browsers {
 
             var ret = parameters.Id.GetValueOrDefault(browser.SysmenuNext++);
 
-            SystemMenu.InsertMenu(hSysMenu, underBeforeExtendMenu, SystemMenu.MF_BYPOSITION, ret, parameters.Text);
+            SystemMenu.InsertMenu(hSysMenu, underBeforeExtendMenu, SystemMenu.MfByposition, ret, parameters.Text);
             if (!browser.HasExtraSystemMenu) {
-                SystemMenu.InsertMenu(hSysMenu, underBeforeExtendMenu, SystemMenu.MF_BYPOSITION | SystemMenu.MF_SEPARATOR, 0, string.Empty);
+                SystemMenu.InsertMenu(hSysMenu, underBeforeExtendMenu, SystemMenu.MfByposition | SystemMenu.MfSeparator, 0, string.Empty);
                 browser.HasExtraSystemMenu = true;
             }
 
@@ -242,14 +242,14 @@ namespace PeldeRen.Browsers {
             for (var i = 0; i < mItemCount; i++) {
                 var id = SystemMenu.GetMenuItemID(hSysMenu, i);
                 if (id >= 1000 && id < 2000) {
-                    SystemMenu.RemoveMenu(hSysMenu, i, SystemMenu.MF_BYPOSITION);
+                    SystemMenu.RemoveMenu(hSysMenu, i, SystemMenu.MfByposition);
                     mItemCount--;
                     i--;
                 }
             }
 
             if (browser.HasExtraSystemMenu) {
-                SystemMenu.RemoveMenu(hSysMenu, mItemCount - 5, SystemMenu.MF_BYPOSITION);
+                SystemMenu.RemoveMenu(hSysMenu, mItemCount - 5, SystemMenu.MfByposition);
             }
 
             browser.HasExtraSystemMenu = false;
@@ -697,15 +697,13 @@ namespace PeldeRen.Browsers {
         }
 
         public object Scan(BrowserBase browser, ScanParameters parameters) {
-            bool useADF = false;
-            if (PeldeRen.Global.RememberScanSource == FormSelectScannerSource.ScanSources.None ||
+            bool useADF = Settings.Global.RememberScanSource == FormSelectScannerSource.ScanSources.AutomaticDocumentFeeder;
+            if (Settings.Global.RememberScanSource == FormSelectScannerSource.ScanSources.Unknown ||
                 Keyboard.IsKeyDown(Keys.ShiftKey)) {
                 using (var fsse = new FormSelectScannerSource()) {
                     if (fsse.ShowDialog() == DialogResult.OK) {
-                        PeldeRen.Global.RememberScanSource = fsse.Remember ? fsse.SelectedScanSource : FormSelectScannerSource.ScanSources.None;
-                        if (fsse.SelectedScanSource == FormSelectScannerSource.ScanSources.AutomaticDocumentFeeder) {
-                            useADF = true;
-                        }
+                        Settings.Global.RememberScanSource = fsse.Remember ? fsse.SelectedScanSource : FormSelectScannerSource.ScanSources.Unknown;
+                        useADF = fsse.SelectedScanSource == FormSelectScannerSource.ScanSources.AutomaticDocumentFeeder;
                     }
                 }
             }
@@ -1145,8 +1143,8 @@ namespace PeldeRen.Browsers {
                             d["network"]               = (bool)printer["Network"];
                             d["description"]           = (string)printer["Description"];
                             d["portName"]              = (string)printer["PortName"];
-                            d["extendedPrinterStatus"] = Convert.ToInt32((ushort)printer["ExtendedPrinterStatus"]);
-                            d["detectedErrorState"]    = Convert.ToInt32((ushort)printer["DetectedErrorState"]);
+                            d["extendedPrinterStatus"] = System.Convert.ToInt32((ushort)printer["ExtendedPrinterStatus"]);
+                            d["detectedErrorState"]    = System.Convert.ToInt32((ushort)printer["DetectedErrorState"]);
                             d["workOffline"]           = (bool)printer["WorkOffline"];
                             if (printer["Location"] == null) {
                                 d["location"] = "";
@@ -1258,7 +1256,7 @@ namespace PeldeRen.Browsers {
                     if (nodeList.Count > 0) {
                         foreach (XmlElement element in nodeList) {
                             var tempPdf = Path.GetTempFileName();
-                            File.WriteAllBytes(tempPdf, Convert.FromBase64String(element.InnerText));
+                            File.WriteAllBytes(tempPdf, System.Convert.FromBase64String(element.InnerText));
                             try {
                                 using (var document = PdfiumViewer.PdfDocument.Load(tempPdf)) {
                                     browser.LogInformation("Print pdf file {0}", tempPdf);
@@ -1364,7 +1362,7 @@ namespace PeldeRen.Browsers {
                 if (nodeList.Count > 0) {
                     foreach (XmlElement element in nodeList) {
                         var tempImage = Path.GetTempFileName();
-                        File.WriteAllBytes(tempImage, Convert.FromBase64String(element.InnerText));
+                        File.WriteAllBytes(tempImage, System.Convert.FromBase64String(element.InnerText));
                         using (var printDocument = new PrintDocument()) {
                             printDocument.PrinterSettings.PrinterName = parameters.PrinterName;
 
@@ -2018,7 +2016,7 @@ namespace PeldeRen.Browsers {
             _sent  = sent;
             _total = total;
             _speed = speed;
-            _time  = Convert.ToInt32(elapsed.TotalSeconds);
+            _time  = System.Convert.ToInt32(elapsed.TotalSeconds);
 
             var d = new Dictionary<string, object> {
                 ["event"]        = "progress",
