@@ -222,7 +222,8 @@ namespace PeldeRen.Browsers {
 
             var hSysMenu              = SystemMenu.GetSystemMenu(browser.Handle, false);
             var mItemCount            = SystemMenu.GetMenuItemCount(hSysMenu);
-            var underBeforeExtendMenu = mItemCount - 5;
+            // The main window's own entries include one more item (Minimaliseren naar system tray).
+            var underBeforeExtendMenu = mItemCount - (browser == GlobalBrowserInfo.MainForm ? 6 : 5);
 
             var ret = parameters.Id.GetValueOrDefault(browser.SysmenuNext++);
 
@@ -249,7 +250,7 @@ namespace PeldeRen.Browsers {
             }
 
             if (browser.HasExtraSystemMenu) {
-                SystemMenu.RemoveMenu(hSysMenu, mItemCount - 5, SystemMenu.MfByposition);
+                SystemMenu.RemoveMenu(hSysMenu, mItemCount - (browser == GlobalBrowserInfo.MainForm ? 6 : 5), SystemMenu.MfByposition);
             }
 
             browser.HasExtraSystemMenu = false;

@@ -1,0 +1,71 @@
+using System.IO;
+using Newtonsoft.Json;
+using PeldeRen.Browsers;
+
+namespace PeldeRen.Tests
+{
+    /// <summary>
+    /// Starts the main window as Program does (a fresh Settings.Global, as in a new process) and
+    /// calls the page API as a page does, through the window's scripting object.
+    /// </summary>
+    public static class App
+    {
+        public static string SettingsFile => Path.Combine(Settings.SettingsFolder, "settings.json");
+
+        public static void WriteSettings(object settings)
+        {
+            File.Delete(SettingsFile + ".bak");
+            File.WriteAllText(SettingsFile, JsonConvert.SerializeObject(settings));
+        }
+
+        public static void DeleteSettings()
+        {
+            File.Delete(SettingsFile);
+            File.Delete(SettingsFile + ".bak");
+        }
+
+        /// <summary>
+        /// Returns once the window has run its start (FormMain_Shown).
+        /// </summary>
+        public static FormMain Start(params string[] args)
+        {
+            Settings.Global = new Settings();
+            GlobalBrowserInfo.Quiting = false;
+            var main = new FormMain(args);
+            var shown = false;
+            main.Shown += (sender, e) => shown = true;
+            main.Show();
+            Ui.WaitUntil(() => shown);
+            return main;
+        }
+
+        /// <summary>
+        /// The main window on that address, once the page has loaded.
+        /// </summary>
+        public static FormMain StartOn(string url)
+        {
+            DeleteSettings();
+            var main = Start("/URL=" + url);
+            Ui.WaitUntil(() => main.GetUrl() != null);
+            return main;
+        }
+
+        public static string Execute(FormMain main, string name, object parameters = null)
+        {
+            return (string)main.BrowserScriptInvoker.Execute(name, parameters == null ? null : JsonConvert.SerializeObject(parameters));
+        }
+
+        public static string Execute(BrowserBase browser, string name, object parameters = null)
+        {
+            return (string)browser.BrowserObject.Execute(name, parameters == null ? null : JsonConvert.SerializeObject(parameters));
+        }
+
+        public static void Close(FormMain main)
+        {
+            if (!main.IsDisposed)
+            {
+                main.Close();
+            }
+        }
+    }
+}
