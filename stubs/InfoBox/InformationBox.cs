@@ -162,14 +162,16 @@ namespace InfoBox
     {
         private readonly FlowLayoutPanel _buttons;
         private readonly CheckBox _checkBox;
+        private readonly bool _showCheckBox;
 
         public InformationBoxResult Result { get; private set; } = InformationBoxResult.Cancel;
 
-        public CheckState CheckState => _checkBox.Visible ? _checkBox.CheckState : CheckState.Unchecked;
+        public CheckState CheckState => _showCheckBox ? _checkBox.CheckState : CheckState.Unchecked;
 
         public InformationBoxForm(string text, string title, InformationBoxIcon icon, bool showCheckBox)
         {
             Text = title;
+            _showCheckBox = showCheckBox;
             FormBorderStyle = FormBorderStyle.FixedDialog;
             MaximizeBox = false;
             MinimizeBox = false;

@@ -3,8 +3,8 @@
 // and makes its Mono.WebKit.WebBrowser. It renders nothing and runs no script. A navigation
 // raises LoadStarted, reads the page where this machine can (a file, or an http page that
 // answers), then raises LoadCommited and LoadFinished on the thread that navigated; the document
-// answers its address and its <title>. InvokeScript answers null. Members that no caller
-// reaches do nothing.
+// answers its address and its <title>. Document text is shown as about:blank. A reload shows the
+// same document again. InvokeScript answers null. Members that no caller reaches do nothing.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,7 +31,7 @@ namespace Mono.WebKit
             Navigation = Dom.Create<INavigation>(new Dictionary<string, Func<object[], object>>
             {
                 ["Go"] = args => args[0] is string url ? Go(url) : null,
-                ["Reload"] = args => Go(_url),
+                ["Reload"] = args => Reload(),
                 ["get_HistoryCount"] = args => 0,
             });
         }
@@ -91,6 +91,21 @@ namespace Mono.WebKit
             return null;
         }
 
+        /// <summary>
+        /// The current document again, as from a cache: no new navigation starts (WinForms under
+        /// Mono reloads the page whenever the control is refreshed, for example when a dialog
+        /// disables its window), the load finishes again.
+        /// </summary>
+        private object Reload()
+        {
+            if (Document != null)
+            {
+                LoadFinished?.Invoke(this, new LoadFinishedEventArgs(_url));
+            }
+
+            return null;
+        }
+
         private static string Read(string url)
         {
             try
@@ -135,7 +150,7 @@ namespace Mono.WebKit
                 ["get_OuterHTML"] = args => _html,
                 ["set_OuterHTML"] = args =>
                 {
-                    Render((string)args[0], _url, "text/html");
+                    Render((string)args[0], "about:blank", "text/html");
                     return null;
                 },
             });

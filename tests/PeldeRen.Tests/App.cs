@@ -25,13 +25,25 @@ namespace PeldeRen.Tests
         }
 
         /// <summary>
+        /// As at the start of the process: settings not loaded yet, nothing quitting.
+        /// </summary>
+        public static void Fresh()
+        {
+            Settings.Global = new Settings();
+            GlobalBrowserInfo.Quiting = false;
+        }
+
+        /// <summary>
         /// Returns once the window has run its start (FormMain_Shown).
         /// </summary>
         public static FormMain Start(params string[] args)
         {
-            Settings.Global = new Settings();
-            GlobalBrowserInfo.Quiting = false;
-            var main = new FormMain(args);
+            Fresh();
+            return Show(new FormMain(args));
+        }
+
+        public static FormMain Show(FormMain main)
+        {
             var shown = false;
             main.Shown += (sender, e) => shown = true;
             main.Show();
