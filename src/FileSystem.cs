@@ -419,7 +419,7 @@ namespace PeldeRen
 		public static String getTempFileUsingFilename(string szFilename) {
 			FileSystem.FileInfo fi = new FileSystem.FileInfo(szFilename);
 
-			string szTempPath = Settings.TempFolder + @"\";
+			string szTempPath = Settings.TempFolder + Path.DirectorySeparatorChar;
 			string szTempFile = szTempPath;
 
 			// An empty filename, for example from a URI ending in '/', gets a random name with
@@ -484,7 +484,7 @@ namespace PeldeRen
 		/// </summary>
 		/// <returns></returns>
 		public static String getTempDirectory() {
-			string szTempDir = Settings.TempFolder + @"\";
+			string szTempDir = Settings.TempFolder + Path.DirectorySeparatorChar;
 			string szRandomFile = System.IO.Path.GetRandomFileName().Replace(".","");
 
 			while (System.IO.Directory.Exists(szTempDir + szRandomFile)) {
@@ -591,7 +591,7 @@ namespace PeldeRen
 
 		
 		private static string GetTempFile(string szExtension) {
-			string szTempDir = Settings.TempFolder + @"\";
+			string szTempDir = Settings.TempFolder + Path.DirectorySeparatorChar;
 			string szRandomFile = System.IO.Path.GetRandomFileName().Replace(".","");
 
 			while (exists(szTempDir + szRandomFile)) {

@@ -121,7 +121,7 @@ namespace PeldeRen {
         /// </summary>
         public static string TempFolder {
             get {
-                string fullPathToTempFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + @"\PeldeRen\Temp";
+                string fullPathToTempFolder = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "PeldeRen", "Temp");
                 if(!Directory.Exists(fullPathToTempFolder)){
                     Directory.CreateDirectory(fullPathToTempFolder);
                 }

@@ -143,7 +143,7 @@ namespace PeldeRen.Tests
                         var child = WindowTests.OpenChild(main, new { Url = "index.html" });
                         LogSink.Start();
                         App.Execute(main, "SendNotification", new { WindowId = child.GetWindowId(), Name = "opgeslagen", Data = "7" });
-                        Assert.True(LogSink.Messages.Any(m => m.StartsWith("#" + child.GetWindowId()) && m.Contains("notification")));
+                        Assert.Contains(LogSink.Messages, m => m.StartsWith("#" + child.GetWindowId()) && m.Contains("notification"));
                     }
                     finally
                     {

@@ -118,7 +118,7 @@ namespace PeldeRen.Tests
                         Settings.Global.UseProxy = true;
                         Settings.Global.ProxyHost = "geen host";
                         Settings.Global.ProxyPort = 8080;
-                        Ui.WhenShown(form => form.GetType().Name == "MessageBoxForm", box => box.Close());
+                        Ui.WhenMessageBox(text => Assert.StartsWith("De proxy instellingen zijn niet juist", text));
                         Ui.WhenShown<FormSettings>(settings =>
                         {
                             Assert.Equal("Proxy", Ui.Find<TabControl>(settings).Single().SelectedTab.Text);
