@@ -12,15 +12,14 @@ namespace PeldeRen
         public void TakeScreenShot(Control control)
         {
             var bounds = control == null ? Screen.PrimaryScreen.Bounds : control.RectangleToScreen(control.ClientRectangle);
-            using (var bitmap = new Bitmap(bounds.Width, bounds.Height))
+            // Not disposed: under Mono the clipboard keeps the image itself.
+            var bitmap = new Bitmap(bounds.Width, bounds.Height);
+            using (var graphics = Graphics.FromImage(bitmap))
             {
-                using (var graphics = Graphics.FromImage(bitmap))
-                {
-                    graphics.CopyFromScreen(bounds.Location, Point.Empty, bounds.Size);
-                }
-
-                Clipboard.SetImage(bitmap);
+                graphics.CopyFromScreen(bounds.Location, Point.Empty, bounds.Size);
             }
+
+            Clipboard.SetImage(bitmap);
         }
     }
 }

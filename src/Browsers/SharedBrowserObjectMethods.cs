@@ -351,7 +351,8 @@ namespace PeldeRen.Browsers {
             }
 
             using (var bitmap = new Bitmap(parameters.Input)) {
-                Clipboard.SetImage(bitmap);
+                // A copy: under Mono the clipboard keeps the image itself, which must outlive this block.
+                Clipboard.SetImage(new Bitmap(bitmap));
             }
         }
 

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json;
 using PeldeRen.Browsers;
 
@@ -70,6 +71,16 @@ namespace PeldeRen.Tests
         public static string Execute(BrowserBase browser, string name, object parameters = null)
         {
             return (string)browser.BrowserObject.Execute(name, parameters == null ? null : JsonConvert.SerializeObject(parameters));
+        }
+
+        /// <summary>
+        /// Clicks the item of the tray icon's menu (or one of its submenus) with that text.
+        /// </summary>
+        public static void ClickMenu(FormMain main, string text)
+        {
+            System.Collections.Generic.IEnumerable<System.Windows.Forms.ToolStripMenuItem> Items(System.Windows.Forms.ToolStripItemCollection items) =>
+                items.OfType<System.Windows.Forms.ToolStripMenuItem>().SelectMany(item => new[] { item }.Concat(Items(item.DropDownItems)));
+            Items(main.NotifyIcon.ContextMenuStrip.Items).Single(item => item.Text == text).PerformClick();
         }
 
         public static void Close(FormMain main)

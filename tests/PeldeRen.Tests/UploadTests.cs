@@ -1,0 +1,121 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Xunit;
+
+namespace PeldeRen.Tests
+{
+    public class UploadTests
+    {
+        private static string NewFile(string content)
+        {
+            var path = TestFiles.NewPath(".txt");
+            File.WriteAllText(path, content);
+            return path;
+        }
+
+        private static bool Posted(TestServer server, string path, string content)
+        {
+            return server.Requests.Any(r => r.Method == "POST" && r.Path == "/" + path && Encoding.UTF8.GetString(r.Body).Contains(content));
+        }
+
+        [Fact]
+        public void UploadAndMultiUploadPutTheFilesOnTheServer()
+        {
+            using (var server = new TestServer().Add("upload", new byte[0]).Add("eerste", new byte[0]).Add("tweede", new byte[0]))
+            {
+                Ui.Run(() =>
+                {
+                    var main = App.StartOn(server.Url);
+                    try
+                    {
+                        Assert.Equal("true", App.Execute(main, "Upload", new { File = NewFile("bestand-een"), Url = "upload" }));
+                        Assert.True(Posted(server, "upload", "bestand-een"));
+
+                        Assert.Equal("true", App.Execute(main, "Upload", new { Files = NewFile("lijst-een") + "\r\n" + NewFile("lijst-twee"), Url = "upload", Title = "Uploaden" }));
+                        Assert.True(Posted(server, "upload", "lijst-een") && Posted(server, "upload", "lijst-twee"));
+
+                        var files = new[] { new { Path = NewFile("multi-een"), Url = "eerste" }, new { Path = NewFile("multi-twee"), Url = "tweede" } };
+                        Assert.Equal("true", App.Execute(main, "MultiUpload", new { Files = files }));
+                        Assert.True(Posted(server, "eerste", "multi-een") && Posted(server, "tweede", "multi-twee"));
+                    }
+                    finally
+                    {
+                        App.Close(main);
+                    }
+                });
+            }
+        }
+
+        [Fact]
+        public void AServerErrorIsShownAndAnsweredFalse()
+        {
+            using (var server = new TestServer().Add("upload", new byte[0], status: 500))
+            {
+                Ui.Run(() =>
+                {
+                    var main = App.StartOn(server.Url);
+                    try
+                    {
+                        string error = null;
+                        Ui.WhenMessageBox(text => error = text);
+                        Assert.Equal("false", App.Execute(main, "Upload", new { File = NewFile("inhoud"), Url = "upload" }));
+                        Assert.Contains("500", error);
+                    }
+                    finally
+                    {
+                        App.Close(main);
+                    }
+                });
+            }
+        }
+
+        [Fact]
+        public void AMissingFileIsNotFound()
+        {
+            using (var server = new TestServer())
+            {
+                Ui.Run(() =>
+                {
+                    var main = App.StartOn(server.Url);
+                    try
+                    {
+                        var missing = TestFiles.NewPath(".txt");
+                        var thrown = Assert.Throws<TargetInvocationException>(() => App.Execute(main, "Upload", new { File = missing, Url = "upload" }));
+                        Assert.Equal(missing + " is not found", thrown.InnerException.Message);
+                    }
+                    finally
+                    {
+                        App.Close(main);
+                    }
+                });
+            }
+        }
+
+        [Fact]
+        public void AnAsyncUploadGoesOnInTheBackgroundAndReportsToThePage()
+        {
+            using (var server = new TestServer().Add("upload", new byte[0]))
+            {
+                Ui.Run(() =>
+                {
+                    var main = App.StartOn(server.Url);
+                    try
+                    {
+                        LogSink.Start();
+                        Assert.Equal("true", App.Execute(main, "Upload", new { File = NewFile("op-de-achtergrond"), Url = "upload", Async = true }));
+                        Ui.WaitUntil(() => main.WebClient == null);
+                        Assert.True(Posted(server, "upload", "op-de-achtergrond"));
+                        Assert.Contains(LogSink.Messages, m => m.Contains("Fire background event") && m.Contains("uploadProgress"));
+                    }
+                    finally
+                    {
+                        App.Close(main);
+                    }
+                });
+            }
+        }
+    }
+}
