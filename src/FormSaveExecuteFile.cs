@@ -160,6 +160,8 @@ namespace PeldeRen
 
 		private void fnSave()
 		{
+			// Set before DialogResult, which under Mono raises FormClosing at once.
+			this.bKill = true;
 			// Open window, save, copy file, and finish
 			SaveFileDialog saveFileDialog = new SaveFileDialog();
 			saveFileDialog.Title = "Save a file";

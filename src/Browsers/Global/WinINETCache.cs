@@ -12,7 +12,10 @@ namespace PeldeRen.Browsers.Global
     {
         public static void Clear()
         {
-            var folder = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.InternetCache));
+            var path = Environment.GetFolderPath(Environment.SpecialFolder.InternetCache);
+            // Mono has no internet cache folder (an empty path) and no rundll32: nothing to clear.
+            if (path.Length == 0) return;
+            var folder = new DirectoryInfo(path);
             // Files that are locked or in use are skipped silently so one failure does not stop
             // the rest.
             foreach (FileInfo file in folder.GetFiles())
