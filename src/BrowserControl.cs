@@ -105,7 +105,6 @@ namespace PeldeRen
             this.browser.ObjectForScripting = null;
             this.browser.Size = new System.Drawing.Size(150, 150);
             this.browser.TabIndex = 0;
-            this.browser.Url = null;
             // 
             // BrowserControl
             // 

@@ -16,8 +16,17 @@ namespace PeldeRen.Browsers
         {
         }
 
+        /// <summary>
+        /// Once: Mono raises Load again when the window's handle is recreated, as when CloseCall
+        /// changes ShowInTaskbar.
+        /// </summary>
         public override Control CreateBrowser()
         {
+            if (_browser != null)
+            {
+                return null;
+            }
+
             _browser = new Browser { Dock = DockStyle.Fill };
             // A loaded page has a new title too.
             _browser.webBrowser.DocumentTitleChanged += (sender, e) => SetTitle(_browser.webBrowser.Document?.Title);
