@@ -131,7 +131,7 @@ namespace PeldeRen.Tests
         }
 
         [Fact]
-        public void WithoutExcelPrintExcelSaysSo()
+        public void WithoutOfficeWordAndExcelSaySo()
         {
             using (var server = new TestServer())
             {
@@ -143,7 +143,10 @@ namespace PeldeRen.Tests
                         string message = null;
                         Ui.WhenMessageBox(text => message = text);
                         App.Execute(main, "PrintExcel", new { File = TestFiles.NewPath(".xlsx"), Print = 1 });
-                        Assert.Contains("Er is een probleem met het openen van Microsoft Excel", message);
+                        Assert.Equal("Er is een probleem met het openen van Microsoft Excel", message);
+                        Ui.WhenMessageBox(text => message = text);
+                        App.Execute(main, "OpenWord", new { File = TestFiles.NewPath(".docx") });
+                        Assert.Equal("Could not open Microsoft Word", message);
                     }
                     finally
                     {

@@ -41,6 +41,26 @@ namespace PeldeRen.Tests
                 try
                 {
                     Assert.Null(main.WebBrowserUrl);
+                    Ui.WaitUntil(() => Ui.Balloon() == "PeldeRen: Ongeldige url 'index.html'");
+                }
+                finally
+                {
+                    App.Close(main);
+                }
+            });
+        }
+
+        [Fact]
+        public void AnEnvironmentWithoutUrlIsNotOpened()
+        {
+            Ui.Run(() =>
+            {
+                App.WriteSettings(new { Environments = new[] { new { DisplayName = "Leeg" } } });
+                var main = App.Start();
+                try
+                {
+                    Assert.Null(main.WebBrowserUrl);
+                    Ui.WaitUntil(() => Ui.Balloon() == "PeldeRen: Er is geen URL ingesteld");
                 }
                 finally
                 {

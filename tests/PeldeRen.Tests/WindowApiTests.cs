@@ -77,6 +77,7 @@ namespace PeldeRen.Tests
             {
                 var timer = GlobalBrowserInfo.SharedBrowserObjectMethods.TimerBalloon;
                 App.Execute(main, "ShowBalloonTip", new { Header = "Let op", Message = "Opgeslagen", TimeOut = 300, FixedTimeOut = true, Icon = "Info" });
+                Assert.Equal("Let op: Opgeslagen", Ui.Balloon());
                 Assert.True(timer.Enabled);
                 Ui.WaitUntil(() => !timer.Enabled);
                 App.Execute(main, "ShowBalloonTip", new { Header = "Let op", Message = "Opgeslagen", TimeOut = 5000, FixedTimeOut = true });

@@ -1,0 +1,277 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Newtonsoft.Json;
+using PeldeRen.Browsers;
+using Xunit;
+
+namespace PeldeRen.Tests
+{
+    /// <summary>
+    /// The main window's own jobs: the tray menu, its keys, its system menu, dropped files and
+    /// quitting.
+    /// </summary>
+    public class MainWindowTests
+    {
+        [DllImport("user32.dll")]
+        private static extern IntPtr SendMessage(IntPtr window, int message, IntPtr wParam, IntPtr lParam);
+
+        private static void SystemCommand(Form window, int command)
+        {
+            SendMessage(window.Handle, 0x0112, new IntPtr(command), IntPtr.Zero);
+        }
+
+        private static void WithMain(Action<FormMain, TestServer> test, string page = "")
+        {
+            using (var server = new TestServer())
+            {
+                Ui.Run(() =>
+                {
+                    var main = App.StartOn(server.Url + page);
+                    try
+                    {
+                        test(main, server);
+                    }
+                    finally
+                    {
+                        GlobalBrowserInfo.Quiting = false;
+                        App.Close(main);
+                    }
+                });
+            }
+        }
+
+        /// <summary>
+        /// Opens the tray menu, so that its items show the current state, and closes it again.
+        /// </summary>
+        private static void OpenMenu(FormMain main)
+        {
+            main.NotifyIcon.ContextMenuStrip.Show(Point.Empty);
+            main.NotifyIcon.ContextMenuStrip.Close();
+        }
+
+        private static ToolStripMenuItem MenuItem(FormMain main, string text)
+        {
+            return main.NotifyIcon.ContextMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(item => new[] { item }.Concat(item.DropDownItems.OfType<ToolStripMenuItem>()))
+                .SelectMany(item => new[] { item }.Concat(item.DropDownItems.OfType<ToolStripMenuItem>())).First(item => item.Text == text);
+        }
+
+        [Fact]
+        public void TheTrayMenuTurnsZoomOffAndOnAgain()
+        {
+            WithMain((main, server) =>
+            {
+                const string zoom = @"Software\Microsoft\Internet Explorer\Zoom";
+                Registry.CurrentUser.CreateSubKey(zoom).DeleteValue("ZoomDisabled", false);
+                OpenMenu(main);
+                App.ClickMenu(main, "Zoom uitschakelen");
+                Assert.Equal(1, Registry.CurrentUser.OpenSubKey(zoom).GetValue("ZoomDisabled"));
+                Assert.Equal(100000, Registry.CurrentUser.OpenSubKey(zoom).GetValue("ZoomFactor"));
+                OpenMenu(main);
+                Assert.True(MenuItem(main, "Zoom uitschakelen").Checked);
+                App.ClickMenu(main, "Zoom uitschakelen");
+                Assert.Null(Registry.CurrentUser.OpenSubKey(zoom).GetValue("ZoomDisabled"));
+            });
+        }
+
+        [Fact]
+        public void TheProxyIsOfferedOnlyWhenSetUpAndThenToggled()
+        {
+            WithMain((main, server) =>
+            {
+                OpenMenu(main);
+                Assert.False(MenuItem(main, "Proxy gebruiken").Available);
+                Settings.Global.ProxyHost = "proxy.local";
+                Settings.Global.ProxyPort = 3128;
+                OpenMenu(main);
+                Assert.True(MenuItem(main, "Proxy gebruiken").Available);
+                App.ClickMenu(main, "Proxy gebruiken");
+                Assert.True(JsonConvert.DeserializeObject<Settings>(File.ReadAllText(App.SettingsFile)).UseProxy);
+            });
+        }
+
+        [Fact]
+        public void InDebugModeTheTrayMenuCrashesOnRequest()
+        {
+            using (var server = new TestServer())
+            {
+                Ui.Run(() =>
+                {
+                    App.WriteSettings(new { Environments = new[] { new { Url = server.Url } }, DebugMode = true });
+                    var main = App.Start();
+                    try
+                    {
+                        Assert.True(MenuItem(main, "Debug").Available);
+                        Assert.Throws<ApplicationException>(() => App.ClickMenu(main, "Crash"));
+                    }
+                    finally
+                    {
+                        App.Close(main);
+                    }
+                });
+            }
+        }
+
+        [Fact]
+        public void TheSystemSettingsOfTheTrayMenuOpenTheChosenEnvironment()
+        {
+            WithMain((main, server) =>
+            {
+                server.Page("ander.html", "Ander");
+                Settings.Global.Environments.Add(new Settings.Environment { Url = server.Url + "ander.html", DisplayName = "Ander" });
+                Ui.WhenShown<FormSettings>(settings =>
+                {
+                    Ui.Find<ListBox>(settings).Single().SelectedIndex = 0;
+                    Ui.Click(settings, "Openen");
+                });
+                App.ClickMenu(main, "Systeeminstellingen");
+                Ui.WaitUntil(() => main.GetUrl() == new Uri(server.Url + "ander.html"));
+            });
+        }
+
+        [Fact]
+        public void ShiftF5ReloadsWithoutTheSecondSession()
+        {
+            WithMain((main, server) =>
+            {
+                Ui.Press(main.controlWebbrowser.webBrowser, Keys.F5 | Keys.Shift);
+                Ui.WaitUntil(() => main.GetUrl() == new Uri(server.Url + "index.html?a=1"));
+            }, "index.html?a=1&$secondsession=1");
+        }
+
+        [Fact]
+        public void CtrlDMinimizesTheChildWindowsAndCtrlTabGoesToTheNextWindow()
+        {
+            WithMain((main, server) =>
+            {
+                var child = WindowTests.OpenChild(main, new { Url = "index.html" });
+                Ui.Press(main.controlWebbrowser.webBrowser, Keys.D | Keys.Control);
+                Ui.WaitUntil(() => child.WindowState == FormWindowState.Minimized);
+
+                App.Execute(main, "SetFocus", new { WindowId = child.GetWindowId() });
+                main.Activate();
+                Ui.WaitUntil(() => App.Execute(main, "HasFocus") == "true");
+                Ui.Press(main.controlWebbrowser.webBrowser, Keys.Tab | Keys.Control);
+                Ui.WaitUntil(() => App.Execute(child, "HasFocus") == "true");
+            });
+        }
+
+        [Fact]
+        public void CtrlShiftDelClearsTheCache()
+        {
+            WithMain((main, server) =>
+            {
+                Ui.Press(main.controlWebbrowser.webBrowser, Keys.Delete | Keys.Control | Keys.Shift);
+                Ui.WaitUntil(() => Ui.Balloon() == "Cache geleegd: Uw bestanden uit de cache zijn verwijderd");
+            });
+        }
+
+        [Fact]
+        public void OnlyAPlainDeleteIsLeftToTheWebControl()
+        {
+            WithMain((main, server) =>
+            {
+                var web = main.controlWebbrowser.webBrowser;
+                Ui.Press(web, Keys.Delete);
+                Assert.True(web.WebBrowserShortcutsEnabled);
+                Ui.Press(web, Keys.C | Keys.Control);
+                Assert.False(web.WebBrowserShortcutsEnabled);
+            });
+        }
+
+        [Fact]
+        public void TheSystemMenuHidesTheMainWindowAndShowsItsDesktopAgain()
+        {
+            WithMain((main, server) =>
+            {
+                var child = WindowTests.OpenChild(main, new { Url = "index.html" });
+                SystemCommand(main, 4);
+                Assert.False(main.Visible);
+                main.Show();
+                main.WindowState = FormWindowState.Minimized;
+                Ui.WaitUntil(() => main.WindowState == FormWindowState.Minimized);
+                SystemCommand(child, 1);
+                Ui.WaitUntil(() => main.WindowState == FormWindowState.Normal);
+            });
+        }
+
+        private static DragEventArgs Drag(object data, string format)
+        {
+            return new DragEventArgs(new DataObject(format, data), 0, 0, 0, DragDropEffects.All, DragDropEffects.None);
+        }
+
+        private static void Raise(Control control, string handler, DragEventArgs e)
+        {
+            typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
+        }
+
+        [Fact]
+        public void DroppedFilesAreAcceptedAndShown()
+        {
+            WithMain((main, server) =>
+            {
+                var text = Drag("tekst", DataFormats.Text);
+                Raise(main.controlWebbrowser, "OnDragEnter", text);
+                Assert.Equal(DragDropEffects.None, text.Effect);
+
+                var file = TestFiles.NewPath(".txt");
+                var files = Drag(new[] { file }, DataFormats.FileDrop);
+                Raise(main.controlWebbrowser, "OnDragEnter", files);
+                Assert.Equal(DragDropEffects.All, files.Effect);
+                string shown = null;
+                Ui.WhenMessageBox(message => shown = message);
+                Raise(main.controlWebbrowser, "OnDragDrop", files);
+                Assert.Equal(file, shown);
+            });
+        }
+
+        /// <summary>
+        /// Whether the action on a main window has the program exit: a form loaded before the main
+        /// window refuses the exit, as WinForms lets a form do, so that the test process goes on.
+        /// </summary>
+        private static bool Exits(TestServer server, Action<FormMain> action)
+        {
+            var exited = false;
+            using (var guard = new Form { ShowInTaskbar = false, Size = new Size(10, 10) })
+            {
+                guard.FormClosing += (sender, e) =>
+                {
+                    exited |= e.CloseReason == CloseReason.ApplicationExitCall && GlobalBrowserInfo.Quiting;
+                    e.Cancel = e.CloseReason == CloseReason.ApplicationExitCall;
+                };
+                guard.Show();
+                var main = App.StartOn(server.Url);
+                try
+                {
+                    action(main);
+                }
+                finally
+                {
+                    GlobalBrowserInfo.Quiting = false;
+                    App.Close(main);
+                }
+            }
+
+            return exited;
+        }
+
+        [Fact]
+        public void TheTrayMenuCtrlShiftQAndThePageQuitTheProgram()
+        {
+            using (var server = new TestServer())
+            {
+                Ui.Run(() =>
+                {
+                    Assert.True(Exits(server, main => App.ClickMenu(main, "Afsluiten")));
+                    Assert.True(Exits(server, main => Ui.Press(main.controlWebbrowser.webBrowser, Keys.Q | Keys.Control | Keys.Shift)));
+                    Assert.True(Exits(server, main => App.Execute(main, "Quit")));
+                });
+            }
+        }
+    }
+}
