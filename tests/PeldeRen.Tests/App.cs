@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
@@ -61,6 +62,29 @@ namespace PeldeRen.Tests
             var main = Start("/URL=" + url);
             Ui.WaitUntil(() => main.GetUrl() != null);
             return main;
+        }
+
+        /// <summary>
+        /// The test on a main window on the server's page, closed afterwards, with the server.
+        /// </summary>
+        public static void WithMain(TestServer server, Action<FormMain, TestServer> test, string page = "")
+        {
+            using (server)
+            {
+                Ui.Run(() =>
+                {
+                    var main = StartOn(server.Url + page);
+                    try
+                    {
+                        test(main, server);
+                    }
+                    finally
+                    {
+                        GlobalBrowserInfo.Quiting = false;
+                        Close(main);
+                    }
+                });
+            }
         }
 
         public static string Execute(FormMain main, string name, object parameters = null)

@@ -16,75 +16,42 @@ namespace PeldeRen.Tests
         [Fact]
         public void AClickedSwatchIsTheChosenColourAndEscapeChoosesNone()
         {
-            using (var server = new TestServer())
+            App.WithMain(new TestServer(), (main, server) =>
             {
-                Ui.Run(() =>
-                {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        Ui.WhenShown<ColorPanel>(panel => Ui.Find<Button>(panel).First(b => ColorTranslator.ToHtml(b.BackColor) == "#993300").PerformClick());
-                        Assert.Equal("\"#993300\"", App.Execute(main, "ShowColorPicker", new { Left = 10, Top = 10 }));
+                Ui.WhenShown<ColorPanel>(panel => Ui.Find<Button>(panel).First(b => ColorTranslator.ToHtml(b.BackColor) == "#993300").PerformClick());
+                Assert.Equal("\"#993300\"", App.Execute(main, "ShowColorPicker", new { Left = 10, Top = 10 }));
 
-                        Ui.WhenShown<ColorPanel>(panel => panel.Close());
-                        Assert.Null(App.Execute(main, "ShowColorPicker", new { Left = 10, Top = 10 }));
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
-                });
-            }
+                Ui.WhenShown<ColorPanel>(panel => panel.Close());
+                Assert.Null(App.Execute(main, "ShowColorPicker", new { Left = 10, Top = 10 }));
+            });
         }
 
         [Fact]
         public void ATypedPathComesBackFromBrowseFolderDialog()
         {
-            using (var server = new TestServer())
+            App.WithMain(new TestServer(), (main, server) =>
             {
-                Ui.Run(() =>
+                var folder = Path.Combine(TestFiles.Folder, "gekozen");
+                Ui.WhenShown<FolderBrowserDialogEx>(dialog =>
                 {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        var folder = Path.Combine(TestFiles.Folder, "gekozen");
-                        Ui.WhenShown<FolderBrowserDialogEx>(dialog =>
-                        {
-                            Assert.Equal("Kies een map", Ui.Find<Label>(dialog).Single().Text);
-                            Ui.Find<TextBox>(dialog).Single().Text = folder;
-                            Ui.Click(dialog, "OK");
-                        });
-                        Assert.Equal(folder, JsonConvert.DeserializeObject<string>(App.Execute(main, "BrowseFolderDialog", new { Title = "Kies een map", InitialFolder = TestFiles.Folder })));
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
+                    Assert.Equal("Kies een map", Ui.Find<Label>(dialog).Single().Text);
+                    Ui.Find<TextBox>(dialog).Single().Text = folder;
+                    Ui.Click(dialog, "OK");
                 });
-            }
+                Assert.Equal(folder, JsonConvert.DeserializeObject<string>(App.Execute(main, "BrowseFolderDialog", new { Title = "Kies een map", InitialFolder = TestFiles.Folder })));
+            });
         }
 
         [Fact]
         public void TheScreenshotOfTheTrayMenuIsOnTheClipboard()
         {
-            using (var server = new TestServer())
+            App.WithMain(new TestServer(), (main, server) =>
             {
-                Ui.Run(() =>
-                {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        Clipboard.Clear();
-                        App.ClickMenu(main, "Maak screenshot");
-                        Assert.True(Clipboard.ContainsImage());
-                        Assert.Equal(Screen.PrimaryScreen.Bounds.Size, Ui.ClipboardImage().Size);
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
-                });
-            }
+                Clipboard.Clear();
+                App.ClickMenu(main, "Maak screenshot");
+                Assert.True(Clipboard.ContainsImage());
+                Assert.Equal(Screen.PrimaryScreen.Bounds.Size, Ui.ClipboardImage().Size);
+            });
         }
     }
 }

@@ -26,26 +26,6 @@ namespace PeldeRen.Tests
             SendMessage(window.Handle, 0x0112, new IntPtr(command), IntPtr.Zero);
         }
 
-        private static void WithMain(Action<FormMain, TestServer> test, string page = "")
-        {
-            using (var server = new TestServer())
-            {
-                Ui.Run(() =>
-                {
-                    var main = App.StartOn(server.Url + page);
-                    try
-                    {
-                        test(main, server);
-                    }
-                    finally
-                    {
-                        GlobalBrowserInfo.Quiting = false;
-                        App.Close(main);
-                    }
-                });
-            }
-        }
-
         /// <summary>
         /// Opens the tray menu, so that its items show the current state, and closes it again.
         /// </summary>
@@ -64,7 +44,7 @@ namespace PeldeRen.Tests
         [Fact]
         public void TheTrayMenuTurnsZoomOffAndOnAgain()
         {
-            WithMain((main, server) =>
+            App.WithMain(new TestServer(), (main, server) =>
             {
                 const string zoom = @"Software\Microsoft\Internet Explorer\Zoom";
                 Registry.CurrentUser.CreateSubKey(zoom).DeleteValue("ZoomDisabled", false);
@@ -82,7 +62,7 @@ namespace PeldeRen.Tests
         [Fact]
         public void TheProxyIsOfferedOnlyWhenSetUpAndThenToggled()
         {
-            WithMain((main, server) =>
+            App.WithMain(new TestServer(), (main, server) =>
             {
                 OpenMenu(main);
                 Assert.False(MenuItem(main, "Proxy gebruiken").Available);
@@ -120,7 +100,7 @@ namespace PeldeRen.Tests
         [Fact]
         public void TheSystemSettingsOfTheTrayMenuOpenTheChosenEnvironment()
         {
-            WithMain((main, server) =>
+            App.WithMain(new TestServer(), (main, server) =>
             {
                 server.Page("ander.html", "Ander");
                 Settings.Global.Environments.Add(new Settings.Environment { Url = server.Url + "ander.html", DisplayName = "Ander" });
@@ -137,7 +117,7 @@ namespace PeldeRen.Tests
         [Fact]
         public void ShiftF5ReloadsWithoutTheSecondSession()
         {
-            WithMain((main, server) =>
+            App.WithMain(new TestServer(), (main, server) =>
             {
                 Ui.Press(main.controlWebbrowser.webBrowser, Keys.F5 | Keys.Shift);
                 Ui.WaitUntil(() => main.GetUrl() == new Uri(server.Url + "index.html?a=1"));
@@ -147,7 +127,7 @@ namespace PeldeRen.Tests
         [Fact]
         public void CtrlDMinimizesTheChildWindowsAndCtrlTabGoesToTheNextWindow()
         {
-            WithMain((main, server) =>
+            App.WithMain(new TestServer(), (main, server) =>
             {
                 var child = WindowTests.OpenChild(main, new { Url = "index.html" });
                 Ui.Press(main.controlWebbrowser.webBrowser, Keys.D | Keys.Control);
@@ -164,7 +144,7 @@ namespace PeldeRen.Tests
         [Fact]
         public void CtrlShiftDelClearsTheCache()
         {
-            WithMain((main, server) =>
+            App.WithMain(new TestServer(), (main, server) =>
             {
                 Ui.Press(main.controlWebbrowser.webBrowser, Keys.Delete | Keys.Control | Keys.Shift);
                 Ui.WaitUntil(() => Ui.Balloon() == "Cache geleegd: Uw bestanden uit de cache zijn verwijderd");
@@ -174,7 +154,7 @@ namespace PeldeRen.Tests
         [Fact]
         public void OnlyAPlainDeleteIsLeftToTheWebControl()
         {
-            WithMain((main, server) =>
+            App.WithMain(new TestServer(), (main, server) =>
             {
                 var web = main.controlWebbrowser.webBrowser;
                 Ui.Press(web, Keys.Delete);
@@ -187,7 +167,7 @@ namespace PeldeRen.Tests
         [Fact]
         public void TheSystemMenuHidesTheMainWindowAndShowsItsDesktopAgain()
         {
-            WithMain((main, server) =>
+            App.WithMain(new TestServer(), (main, server) =>
             {
                 var child = WindowTests.OpenChild(main, new { Url = "index.html" });
                 SystemCommand(main, 4);
@@ -213,7 +193,7 @@ namespace PeldeRen.Tests
         [Fact]
         public void DroppedFilesAreAcceptedAndShown()
         {
-            WithMain((main, server) =>
+            App.WithMain(new TestServer(), (main, server) =>
             {
                 var text = Drag("tekst", DataFormats.Text);
                 Raise(main.controlWebbrowser, "OnDragEnter", text);

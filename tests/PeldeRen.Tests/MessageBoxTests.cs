@@ -38,35 +38,30 @@ namespace PeldeRen.Tests
         [Fact]
         public void AnAnswerWithDoNotShowAgainIsGivenAgainUntilUnchecked()
         {
-            using (var server = new TestServer())
+            App.WithMain(new TestServer(), (main, server) =>
             {
-                Ui.Run(() =>
+                var question = new { Text = "Opslaan?", Title = "Vraag " + System.Guid.NewGuid(), Buttons = "YesNo", Icon = "Question" };
+                var yes = ((int)InformationBoxResult.Yes).ToString();
+                var no = ((int)InformationBoxResult.No).ToString();
+                try
                 {
-                    var main = App.StartOn(server.Url);
-                    var question = new { Text = "Opslaan?", Title = "Vraag " + System.Guid.NewGuid(), Buttons = "YesNo", Icon = "Question" };
-                    var yes = ((int)InformationBoxResult.Yes).ToString();
-                    var no = ((int)InformationBoxResult.No).ToString();
-                    try
-                    {
-                        Answer("Ja", true);
-                        Assert.Equal(yes, App.Execute(main, "MessageBox", question));
-                        Assert.Equal(yes, App.Execute(main, "MessageBox", question));
+                    Answer("Ja", true);
+                    Assert.Equal(yes, App.Execute(main, "MessageBox", question));
+                    Assert.Equal(yes, App.Execute(main, "MessageBox", question));
 
-                        // Ctrl asks anyway; unchecked, the answer is forgotten.
-                        Ui.Hold(Keys.ControlKey);
-                        Answer("Nee", false);
-                        Assert.Equal(no, App.Execute(main, "MessageBox", question));
-                        Ui.Hold(Keys.ControlKey, false);
-                        Answer("Nee", false);
-                        Assert.Equal(no, App.Execute(main, "MessageBox", question));
-                    }
-                    finally
-                    {
-                        Ui.Hold(Keys.ControlKey, false);
-                        App.Close(main);
-                    }
-                });
-            }
+                    // Ctrl asks anyway; unchecked, the answer is forgotten.
+                    Ui.Hold(Keys.ControlKey);
+                    Answer("Nee", false);
+                    Assert.Equal(no, App.Execute(main, "MessageBox", question));
+                    Ui.Hold(Keys.ControlKey, false);
+                    Answer("Nee", false);
+                    Assert.Equal(no, App.Execute(main, "MessageBox", question));
+                }
+                finally
+                {
+                    Ui.Hold(Keys.ControlKey, false);
+                }
+            });
         }
 
         [Fact]

@@ -65,95 +65,51 @@ namespace PeldeRen.Tests
         {
             var image = TestFiles.Image(300, 200, ImageFormat.Png);
             var labels = $"<files><file>{System.Convert.ToBase64String(File.ReadAllBytes(image))}</file></files>";
-            using (var server = new TestServer().Add("labels.xml", System.Text.Encoding.UTF8.GetBytes(labels), "text/xml"))
+            App.WithMain(new TestServer().Add("labels.xml", System.Text.Encoding.UTF8.GetBytes(labels), "text/xml"), (main, server) =>
             {
-                Ui.Run(() =>
-                {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        Assert.Equal(new[] { 1 }, PrintedPages(1, () => App.Execute(main, "PrintImage", new { File = image, PrinterName = Printer })));
-                        Assert.Equal(new[] { 1 }, PrintedPages(1, () => App.Execute(main, "PrintImageLabel", new { FileList = "labels.xml", PrinterName = Printer, Width = 400, Height = 200 })));
-                        PrintedPages(1, () => Assert.True((bool)JObject.Parse(App.Execute(main, "PrintFile", new { FileName = image, PrinterName = Printer }))["ok"]));
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
-                });
-            }
+                Assert.Equal(new[] { 1 }, PrintedPages(1, () => App.Execute(main, "PrintImage", new { File = image, PrinterName = Printer })));
+                Assert.Equal(new[] { 1 }, PrintedPages(1, () => App.Execute(main, "PrintImageLabel", new { FileList = "labels.xml", PrinterName = Printer, Width = 400, Height = 200 })));
+                PrintedPages(1, () => Assert.True((bool)JObject.Parse(App.Execute(main, "PrintFile", new { FileName = image, PrinterName = Printer }))["ok"]));
+            });
         }
 
         [Fact]
         public void TheDefaultPrinterIsSetAndTheInstalledPrintersListed()
         {
-            using (var server = new TestServer())
+            App.WithMain(new TestServer(), (main, server) =>
             {
-                Ui.Run(() =>
-                {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        var printers = JObject.Parse(App.Execute(main, "GetPrinterList"));
-                        Assert.Contains("PDF2", printers["printers"].Values<string>());
-                        App.Execute(main, "SetDefaultPrinter", new { PrinterName = "PDF2" });
-                        Assert.Equal("\"PDF2\"", App.Execute(main, "GetCurrentPrinter"));
-                        App.Execute(main, "SetDefaultPrinter", new { PrinterName = Printer });
-                        Assert.Equal("\"PDF\"", App.Execute(main, "GetCurrentPrinter"));
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
-                });
-            }
+                var printers = JObject.Parse(App.Execute(main, "GetPrinterList"));
+                Assert.Contains("PDF2", printers["printers"].Values<string>());
+                App.Execute(main, "SetDefaultPrinter", new { PrinterName = "PDF2" });
+                Assert.Equal("\"PDF2\"", App.Execute(main, "GetCurrentPrinter"));
+                App.Execute(main, "SetDefaultPrinter", new { PrinterName = Printer });
+                Assert.Equal("\"PDF\"", App.Execute(main, "GetCurrentPrinter"));
+            });
         }
 
         [Fact]
         public void PrintWordInTheBackgroundPrintsAListOfPdfs()
         {
-            using (var server = new TestServer().Add("brief.pdf", TestFiles.Pdf(2), "application/pdf", fileName: "brief.pdf"))
+            App.WithMain(new TestServer().Add("brief.pdf", TestFiles.Pdf(2), "application/pdf", fileName: "brief.pdf"), (main, server) =>
             {
-                Ui.Run(() =>
-                {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        var urls = JsonConvert.SerializeObject(new[] { new { Url = server.Url + "brief.pdf", Printer, Print = 1, Format = "pdf" } });
-                        Assert.Equal(new[] { 2 }, PrintedPages(1, () => App.Execute(main, "PrintWord", new { Background = true, Urls = urls })));
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
-                });
-            }
+                var urls = JsonConvert.SerializeObject(new[] { new { Url = server.Url + "brief.pdf", Printer, Print = 1, Format = "pdf" } });
+                Assert.Equal(new[] { 2 }, PrintedPages(1, () => App.Execute(main, "PrintWord", new { Background = true, Urls = urls })));
+            });
         }
 
         [Fact]
         public void WithoutOfficeWordAndExcelSaySo()
         {
-            using (var server = new TestServer())
+            App.WithMain(new TestServer(), (main, server) =>
             {
-                Ui.Run(() =>
-                {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        string message = null;
-                        Ui.WhenMessageBox(text => message = text);
-                        App.Execute(main, "PrintExcel", new { File = TestFiles.NewPath(".xlsx"), Print = 1 });
-                        Assert.Equal("Er is een probleem met het openen van Microsoft Excel", message);
-                        Ui.WhenMessageBox(text => message = text);
-                        App.Execute(main, "OpenWord", new { File = TestFiles.NewPath(".docx") });
-                        Assert.Equal("Could not open Microsoft Word", message);
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
-                });
-            }
+                string message = null;
+                Ui.WhenMessageBox(text => message = text);
+                App.Execute(main, "PrintExcel", new { File = TestFiles.NewPath(".xlsx"), Print = 1 });
+                Assert.Equal("Er is een probleem met het openen van Microsoft Excel", message);
+                Ui.WhenMessageBox(text => message = text);
+                App.Execute(main, "OpenWord", new { File = TestFiles.NewPath(".docx") });
+                Assert.Equal("Could not open Microsoft Word", message);
+            });
         }
     }
 }

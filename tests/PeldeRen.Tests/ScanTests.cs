@@ -28,50 +28,28 @@ namespace PeldeRen.Tests
         [Fact]
         public void TheFlatbedScansOnePageAtTheResolutionAsked()
         {
-            using (var server = new TestServer())
+            App.WithMain(new TestServer(), (main, server) =>
             {
-                Ui.Run(() =>
+                ChooseSource("Flatbed scanner", false);
+                var pages = Scan(main, 50);
+                using (var page = new Bitmap(pages.Single()))
                 {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        ChooseSource("Flatbed scanner", false);
-                        var pages = Scan(main, 50);
-                        using (var page = new Bitmap(pages.Single()))
-                        {
-                            Assert.Equal(new Size((int)(8.25 * 50), (int)(11.65 * 50)), page.Size);
-                            Assert.Equal(System.Drawing.Imaging.ImageFormat.Jpeg, page.RawFormat);
-                        }
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
-                });
-            }
+                    Assert.Equal(new Size((int)(8.25 * 50), (int)(11.65 * 50)), page.Size);
+                    Assert.Equal(System.Drawing.Imaging.ImageFormat.Jpeg, page.RawFormat);
+                }
+            });
         }
 
         [Fact]
         public void TheFeederScansEveryPageAndARememberedChoiceIsNotAskedAgain()
         {
-            using (var server = new TestServer())
+            App.WithMain(new TestServer(), (main, server) =>
             {
-                Ui.Run(() =>
-                {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        ChooseSource("Automatisch document invoer (ADF)", true);
-                        Assert.Equal(3, Scan(main, 30).Length);
-                        Assert.Equal(FormSelectScannerSource.ScanSources.AutomaticDocumentFeeder, Settings.Global.RememberScanSource);
-                        Assert.Equal(3, Scan(main, 30).Length);
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
-                });
-            }
+                ChooseSource("Automatisch document invoer (ADF)", true);
+                Assert.Equal(3, Scan(main, 30).Length);
+                Assert.Equal(FormSelectScannerSource.ScanSources.AutomaticDocumentFeeder, Settings.Global.RememberScanSource);
+                Assert.Equal(3, Scan(main, 30).Length);
+            });
         }
     }
 }

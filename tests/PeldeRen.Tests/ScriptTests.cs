@@ -13,48 +13,26 @@ namespace PeldeRen.Tests
         [Fact]
         public void TheEventOfAKeyPressCarriesTheKeyAndItsModifiers()
         {
-            using (var server = new TestServer())
+            App.WithMain(new TestServer(), (main, server) =>
             {
-                Ui.Run(() =>
-                {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        Ui.Press(main.controlWebbrowser.webBrowser, Keys.F7 | Keys.Shift);
-                        var keyEvent = (JSObject)main.BrowserScriptInvoker.Event;
-                        Assert.Equal("beforeKeyPressed", keyEvent["name"]);
-                        Assert.Equal((int)Keys.F7, keyEvent["keyCode"]);
-                        Assert.Equal(true, keyEvent["shiftKey"]);
-                        Assert.Equal(false, keyEvent["ctrlKey"]);
-                        Assert.Equal(false, keyEvent["altKey"]);
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
-                });
-            }
+                Ui.Press(main.controlWebbrowser.webBrowser, Keys.F7 | Keys.Shift);
+                var keyEvent = (JSObject)main.BrowserScriptInvoker.Event;
+                Assert.Equal("beforeKeyPressed", keyEvent["name"]);
+                Assert.Equal((int)Keys.F7, keyEvent["keyCode"]);
+                Assert.Equal(true, keyEvent["shiftKey"]);
+                Assert.Equal(false, keyEvent["ctrlKey"]);
+                Assert.Equal(false, keyEvent["altKey"]);
+            });
         }
 
         [Fact]
         public void GetRegistryValueGivesTheStringsOfAMultiStringValue()
         {
-            using (var server = new TestServer())
+            App.WithMain(new TestServer(), (main, server) =>
             {
-                Ui.Run(() =>
-                {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        Registry.CurrentUser.CreateSubKey(@"Software\PeldeRenTest").SetValue("Lijst", new[] { "een", "twee" });
-                        Assert.Equal("[\"een\",\"twee\"]", App.Execute(main, "GetRegistryValue", new { Key = @"HKCU\Software\PeldeRenTest\Lijst" }));
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
-                });
-            }
+                Registry.CurrentUser.CreateSubKey(@"Software\PeldeRenTest").SetValue("Lijst", new[] { "een", "twee" });
+                Assert.Equal("[\"een\",\"twee\"]", App.Execute(main, "GetRegistryValue", new { Key = @"HKCU\Software\PeldeRenTest\Lijst" }));
+            });
         }
     }
 }

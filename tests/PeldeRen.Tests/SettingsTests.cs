@@ -80,61 +80,39 @@ namespace PeldeRen.Tests
         [Fact]
         public void TheEnvironmentSettingsOfTheSystemMenuForgetTheStoredPassword()
         {
-            using (var server = new TestServer())
+            App.WithMain(new TestServer(), (main, server) =>
             {
-                Ui.Run(() =>
+                App.Execute(main, "SetSystemSetting", new { Setting = "password", Value = "geheim" });
+                Ui.WhenShown<FormEnvironmentSettings>(settings =>
                 {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        App.Execute(main, "SetSystemSetting", new { Setting = "password", Value = "geheim" });
-                        Ui.WhenShown<FormEnvironmentSettings>(settings =>
-                        {
-                            Ui.Find<CheckBox>(settings).Single().Checked = true;
-                            Ui.Click(settings, "OK");
-                        });
-                        SendMessage(main.Handle, 0x0112, new IntPtr(3), IntPtr.Zero);
-                        Assert.Null(Settings.Global.GetUrlSettings(main.GetUrl()).Password);
-                        Assert.Equal("\"\"", App.Execute(main, "GetSystemSetting", new { Setting = "password" }));
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
+                    Ui.Find<CheckBox>(settings).Single().Checked = true;
+                    Ui.Click(settings, "OK");
                 });
-            }
+                SendMessage(main.Handle, 0x0112, new IntPtr(3), IntPtr.Zero);
+                Assert.Null(Settings.Global.GetUrlSettings(main.GetUrl()).Password);
+                Assert.Equal("\"\"", App.Execute(main, "GetSystemSetting", new { Setting = "password" }));
+            });
         }
 
         [Fact]
         public void WrongProxySettingsOpenTheProxyTabBeforeADownload()
         {
-            using (var server = new TestServer().Add("bestand.txt", Encoding.UTF8.GetBytes("inhoud"), fileName: "bestand.txt"))
+            App.WithMain(new TestServer().Add("bestand.txt", Encoding.UTF8.GetBytes("inhoud"), fileName: "bestand.txt"), (main, server) =>
             {
-                Ui.Run(() =>
+                Settings.Global.UseProxy = true;
+                Settings.Global.ProxyHost = "geen host";
+                Settings.Global.ProxyPort = 8080;
+                Ui.WhenMessageBox(text => Assert.StartsWith("De proxy instellingen zijn niet juist", text));
+                Ui.WhenShown<FormSettings>(settings =>
                 {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        Settings.Global.UseProxy = true;
-                        Settings.Global.ProxyHost = "geen host";
-                        Settings.Global.ProxyPort = 8080;
-                        Ui.WhenMessageBox(text => Assert.StartsWith("De proxy instellingen zijn niet juist", text));
-                        Ui.WhenShown<FormSettings>(settings =>
-                        {
-                            Assert.Equal("Proxy", Ui.Find<TabControl>(settings).Single().SelectedTab.Text);
-                            Ui.Find<CheckBox>(settings).Single(c => c.Name == "checkBoxUseProxy").Checked = false;
-                            Ui.Click(settings, "Annuleren");
-                        });
-                        var file = JsonConvert.DeserializeObject<string>(App.Execute(main, "DownloadToTemp", new { Url = "bestand.txt" }));
-                        Assert.Equal("inhoud", File.ReadAllText(file));
-                        Assert.False(Settings.Global.UseProxy);
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
+                    Assert.Equal("Proxy", Ui.Find<TabControl>(settings).Single().SelectedTab.Text);
+                    Ui.Find<CheckBox>(settings).Single(c => c.Name == "checkBoxUseProxy").Checked = false;
+                    Ui.Click(settings, "Annuleren");
                 });
-            }
+                var file = JsonConvert.DeserializeObject<string>(App.Execute(main, "DownloadToTemp", new { Url = "bestand.txt" }));
+                Assert.Equal("inhoud", File.ReadAllText(file));
+                Assert.False(Settings.Global.UseProxy);
+            });
         }
     }
 }

@@ -24,98 +24,54 @@ namespace PeldeRen.Tests
         [Fact]
         public void UploadAndMultiUploadPutTheFilesOnTheServer()
         {
-            using (var server = new TestServer().Add("upload", new byte[0]).Add("eerste", new byte[0]).Add("tweede", new byte[0]))
+            App.WithMain(new TestServer().Add("upload", new byte[0]).Add("eerste", new byte[0]).Add("tweede", new byte[0]), (main, server) =>
             {
-                Ui.Run(() =>
-                {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        Assert.Equal("true", App.Execute(main, "Upload", new { File = NewFile("bestand-een"), Url = "upload" }));
-                        Assert.True(Posted(server, "upload", "bestand-een"));
+                Assert.Equal("true", App.Execute(main, "Upload", new { File = NewFile("bestand-een"), Url = "upload" }));
+                Assert.True(Posted(server, "upload", "bestand-een"));
 
-                        Assert.Equal("true", App.Execute(main, "Upload", new { Files = NewFile("lijst-een") + "\r\n" + NewFile("lijst-twee"), Url = "upload", Title = "Uploaden" }));
-                        Assert.True(Posted(server, "upload", "lijst-een") && Posted(server, "upload", "lijst-twee"));
+                Assert.Equal("true", App.Execute(main, "Upload", new { Files = NewFile("lijst-een") + "\r\n" + NewFile("lijst-twee"), Url = "upload", Title = "Uploaden" }));
+                Assert.True(Posted(server, "upload", "lijst-een") && Posted(server, "upload", "lijst-twee"));
 
-                        var files = new[] { new { Path = NewFile("multi-een"), Url = "eerste" }, new { Path = NewFile("multi-twee"), Url = "tweede" } };
-                        Assert.Equal("true", App.Execute(main, "MultiUpload", new { Files = files }));
-                        Assert.True(Posted(server, "eerste", "multi-een") && Posted(server, "tweede", "multi-twee"));
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
-                });
-            }
+                var files = new[] { new { Path = NewFile("multi-een"), Url = "eerste" }, new { Path = NewFile("multi-twee"), Url = "tweede" } };
+                Assert.Equal("true", App.Execute(main, "MultiUpload", new { Files = files }));
+                Assert.True(Posted(server, "eerste", "multi-een") && Posted(server, "tweede", "multi-twee"));
+            });
         }
 
         [Fact]
         public void AServerErrorIsShownAndAnsweredFalse()
         {
-            using (var server = new TestServer().Add("upload", new byte[0], status: 500))
+            App.WithMain(new TestServer().Add("upload", new byte[0], status: 500), (main, server) =>
             {
-                Ui.Run(() =>
-                {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        string error = null;
-                        Ui.WhenMessageBox(text => error = text);
-                        Assert.Equal("false", App.Execute(main, "Upload", new { File = NewFile("inhoud"), Url = "upload" }));
-                        Assert.Contains("500", error);
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
-                });
-            }
+                string error = null;
+                Ui.WhenMessageBox(text => error = text);
+                Assert.Equal("false", App.Execute(main, "Upload", new { File = NewFile("inhoud"), Url = "upload" }));
+                Assert.Contains("500", error);
+            });
         }
 
         [Fact]
         public void AMissingFileIsNotFound()
         {
-            using (var server = new TestServer())
+            App.WithMain(new TestServer(), (main, server) =>
             {
-                Ui.Run(() =>
-                {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        var missing = TestFiles.NewPath(".txt");
-                        var thrown = Assert.Throws<TargetInvocationException>(() => App.Execute(main, "Upload", new { File = missing, Url = "upload" }));
-                        Assert.Equal(missing + " is not found", thrown.InnerException.Message);
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
-                });
-            }
+                var missing = TestFiles.NewPath(".txt");
+                var thrown = Assert.Throws<TargetInvocationException>(() => App.Execute(main, "Upload", new { File = missing, Url = "upload" }));
+                Assert.Equal(missing + " is not found", thrown.InnerException.Message);
+            });
         }
 
         [Fact]
         public void AnAsyncUploadGoesOnInTheBackgroundAndReportsToThePage()
         {
-            using (var server = new TestServer().Add("upload", new byte[0]))
+            App.WithMain(new TestServer().Add("upload", new byte[0]), (main, server) =>
             {
-                Ui.Run(() =>
-                {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        LogSink.Start();
-                        Assert.Equal("true", App.Execute(main, "Upload", new { File = NewFile("op-de-achtergrond"), Url = "upload", Async = true }));
-                        Ui.WaitUntil(() => main.WebClient == null);
-                        Assert.True(Posted(server, "upload", "op-de-achtergrond"));
-                        Assert.Contains(LogSink.Messages, m => m.Contains("Fire background event") && m.Contains("uploadProgress"));
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
-                });
-            }
+                LogSink.Start();
+                Assert.Equal("true", App.Execute(main, "Upload", new { File = NewFile("op-de-achtergrond"), Url = "upload", Async = true }));
+                Ui.WaitUntil(() => main.WebClient == null);
+                Assert.True(Posted(server, "upload", "op-de-achtergrond"));
+                Assert.Contains(LogSink.Messages, m => m.Contains("Fire background event") && m.Contains("uploadProgress"));
+            });
         }
     }
 }

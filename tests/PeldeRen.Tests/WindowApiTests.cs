@@ -17,29 +17,10 @@ namespace PeldeRen.Tests
     /// </summary>
     public class WindowApiTests
     {
-        private static void WithMain(Action<FormMain, TestServer> test)
-        {
-            using (var server = new TestServer())
-            {
-                Ui.Run(() =>
-                {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        test(main, server);
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
-                });
-            }
-        }
-
         [Fact]
         public void WindowDataBelongsToItsWindowAndGlobalDataToAll()
         {
-            WithMain((main, server) =>
+            App.WithMain(new TestServer(), (main, server) =>
             {
                 var child = WindowTests.OpenChild(main, new { Url = "index.html" });
                 App.Execute(child, "SetData", new { Name = "order", Value = "7" });
@@ -53,7 +34,7 @@ namespace PeldeRen.Tests
         [Fact]
         public void TheStatusBarShowsItsTextAndSections()
         {
-            WithMain((main, server) =>
+            App.WithMain(new TestServer(), (main, server) =>
             {
                 var child = WindowTests.OpenChild(main, new { Url = "index.html", ShowStatus = true });
                 Assert.True(child.StatusBar.Visible);
@@ -73,7 +54,7 @@ namespace PeldeRen.Tests
         [Fact]
         public void ABalloonTipWithAFixedTimeOutIsHiddenAfterIt()
         {
-            WithMain((main, server) =>
+            App.WithMain(new TestServer(), (main, server) =>
             {
                 var timer = GlobalBrowserInfo.SharedBrowserObjectMethods.TimerBalloon;
                 App.Execute(main, "ShowBalloonTip", new { Header = "Let op", Message = "Opgeslagen", TimeOut = 300, FixedTimeOut = true, Icon = "Info" });
@@ -89,7 +70,7 @@ namespace PeldeRen.Tests
         [Fact]
         public void TheErrorStateHidesTheChildWindowsUntilItEnds()
         {
-            WithMain((main, server) =>
+            App.WithMain(new TestServer(), (main, server) =>
             {
                 var child = WindowTests.OpenChild(main, new { Url = "index.html" });
                 App.Execute(main, "EnableErrorState");
@@ -102,7 +83,7 @@ namespace PeldeRen.Tests
         [Fact]
         public void TheLogVersionAndSoftwareVersionAreKept()
         {
-            WithMain((main, server) =>
+            App.WithMain(new TestServer(), (main, server) =>
             {
                 LogSink.Start();
                 App.Execute(main, "Log", new { Message = "pagina geladen" });
@@ -116,7 +97,7 @@ namespace PeldeRen.Tests
         [Fact]
         public void TheLoginNameAndPasswordAreStoredPerHost()
         {
-            WithMain((main, server) =>
+            App.WithMain(new TestServer(), (main, server) =>
             {
                 App.Execute(main, "SetSystemSetting", new { Setting = "loginname", Value = "jansen" });
                 App.Execute(main, "SetSystemSetting", new { Setting = "password", Value = "geheim" });
@@ -145,7 +126,7 @@ namespace PeldeRen.Tests
         [Fact]
         public void AMasterPasswordOfEightCharactersEncryptsTheValue()
         {
-            WithMain((main, server) =>
+            App.WithMain(new TestServer(), (main, server) =>
             {
                 string warning = null;
                 Ui.WhenShown<FormEnterPassword>(dialog =>
@@ -167,7 +148,7 @@ namespace PeldeRen.Tests
         [Fact]
         public void AStoredEncryptionKeyCopiesThePasswordWithoutAsking()
         {
-            WithMain((main, server) =>
+            App.WithMain(new TestServer(), (main, server) =>
             {
                 var id = Guid.NewGuid().ToString();
                 var key = SHA256.GetHashString("zout|" + SHA256.GetHashString("sleutel"));
@@ -188,7 +169,7 @@ namespace PeldeRen.Tests
         [Fact]
         public void TheLegacyOpenWindowOpensAPageWithItsData()
         {
-            WithMain((main, server) =>
+            App.WithMain(new TestServer(), (main, server) =>
             {
                 var external = (BrowserControl.BrowserExternal)main.BrowserScriptInvoker.openWindow(new { url = server.Url + "index.html", data = "gegevens", width = 500, height = 0, top = 0, left = 0 });
                 var window = Application.OpenForms.OfType<FormBrowser>().Single();

@@ -22,68 +22,35 @@ namespace PeldeRen.Tests
         [Fact]
         public void TheMainWindowShowsThePageItWasStartedOn()
         {
-            using (var server = new TestServer())
+            App.WithMain(new TestServer(), (main, server) =>
             {
-                Ui.Run(() =>
-                {
-                    var main = App.StartOn(server.Url + "index.html");
-                    try
-                    {
-                        Assert.Equal(new Uri(server.Url + "index.html"), main.GetUrl());
-                        Assert.Equal("Testpagina (PeldeRen)", main.Text);
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
-                });
-            }
+                Assert.Equal(new Uri(server.Url + "index.html"), main.GetUrl());
+                Assert.Equal("Testpagina (PeldeRen)", main.Text);
+            }, "index.html");
         }
 
         [Fact]
         public void ShowDialogOpensAChildOnAnAddressRelativeToThePage()
         {
-            using (var server = new TestServer().Page("dialogs/child.html", "Kind"))
+            App.WithMain(new TestServer().Page("dialogs/child.html", "Kind"), (main, server) =>
             {
-                Ui.Run(() =>
-                {
-                    var main = App.StartOn(server.Url + "dialogs/");
-                    try
-                    {
-                        var child = OpenChild(main, new { Url = "child.html", Width = 400, Height = 300 });
-                        Assert.IsType<FormBrowserIE>(child);
-                        Assert.Equal(new Uri(server.Url + "dialogs/child.html"), child.GetUrl());
-                        Assert.Equal("Kind", child.Title);
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
-                });
-            }
+                var child = OpenChild(main, new { Url = "child.html", Width = 400, Height = 300 });
+                Assert.IsType<FormBrowserIE>(child);
+                Assert.Equal(new Uri(server.Url + "dialogs/child.html"), child.GetUrl());
+                Assert.Equal("Kind", child.Title);
+            }, "dialogs/");
         }
 
         [Fact]
         public void AChildWindowClosesThroughItsBrowserInfo()
         {
-            using (var server = new TestServer())
+            App.WithMain(new TestServer(), (main, server) =>
             {
-                Ui.Run(() =>
-                {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        var child = OpenChild(main, new { Url = "index.html" });
-                        GlobalBrowserInfo.GetBrowserInfoById(child.GetWindowId()).CloseDialog(true);
-                        Assert.True(child.IsDisposed);
-                        Assert.Null(GlobalBrowserInfo.GetWindowById(child.GetWindowId()));
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
-                });
-            }
+                var child = OpenChild(main, new { Url = "index.html" });
+                GlobalBrowserInfo.GetBrowserInfoById(child.GetWindowId()).CloseDialog(true);
+                Assert.True(child.IsDisposed);
+                Assert.Null(GlobalBrowserInfo.GetWindowById(child.GetWindowId()));
+            });
         }
 
         private static int[] MenuIds(BrowserBase browser)
@@ -95,74 +62,41 @@ namespace PeldeRen.Tests
         [Fact]
         public void ResetSystemMenuLeavesTheMenuAsItWasBeforeAddSystemMenu()
         {
-            using (var server = new TestServer())
+            App.WithMain(new TestServer(), (main, server) =>
             {
-                Ui.Run(() =>
+                var child = OpenChild(main, new { Url = "index.html" });
+                foreach (var window in new[] { main, child })
                 {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        var child = OpenChild(main, new { Url = "index.html" });
-                        foreach (var window in new[] { main, child })
-                        {
-                            var before = MenuIds(window);
-                            Assert.Equal("1000", App.Execute(window, "AddSystemMenu", new { Text = "Eerste" }));
-                            App.Execute(window, "AddSystemMenu", new { Text = "Tweede" });
-                            Assert.Equal(before.Length + 3, MenuIds(window).Length);
-                            App.Execute(window, "ResetSystemMenu");
-                            Assert.Equal(before, MenuIds(window));
-                        }
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
-                });
-            }
+                    var before = MenuIds(window);
+                    Assert.Equal("1000", App.Execute(window, "AddSystemMenu", new { Text = "Eerste" }));
+                    App.Execute(window, "AddSystemMenu", new { Text = "Tweede" });
+                    Assert.Equal(before.Length + 3, MenuIds(window).Length);
+                    App.Execute(window, "ResetSystemMenu");
+                    Assert.Equal(before, MenuIds(window));
+                }
+            });
         }
 
         [Fact]
         public void ThePageOfTheMainWindowReachesThePageApi()
         {
-            using (var server = new TestServer())
+            App.WithMain(new TestServer(), (main, server) =>
             {
-                Ui.Run(() =>
-                {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        main.BrowserScriptInvoker.Execute("SetGlobalData", "{\"Name\":\"klant\",\"Value\":\"42\"}");
-                        Assert.Equal("\"42\"", main.BrowserScriptInvoker.Execute("GetGlobalData", "{\"Name\":\"klant\"}"));
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
-                });
-            }
+                main.BrowserScriptInvoker.Execute("SetGlobalData", "{\"Name\":\"klant\",\"Value\":\"42\"}");
+                Assert.Equal("\"42\"", main.BrowserScriptInvoker.Execute("GetGlobalData", "{\"Name\":\"klant\"}"));
+            });
         }
 
         [Fact]
         public void ABackgroundEventReachesTheMainWindow()
         {
-            using (var server = new TestServer())
+            App.WithMain(new TestServer(), (main, server) =>
             {
-                Ui.Run(() =>
-                {
-                    var main = App.StartOn(server.Url);
-                    try
-                    {
-                        LogSink.Start();
-                        GlobalBrowserInfo.GetBrowserInfoById(GlobalBrowserInfo.MainId).FireEventBackground("ping", 1);
-                        Assert.Contains(LogSink.Messages, m => m.Contains("Fire background event") && m.Contains("ping"));
-                        Assert.True(main.CanQuit());
-                    }
-                    finally
-                    {
-                        App.Close(main);
-                    }
-                });
-            }
+                LogSink.Start();
+                GlobalBrowserInfo.GetBrowserInfoById(GlobalBrowserInfo.MainId).FireEventBackground("ping", 1);
+                Assert.Contains(LogSink.Messages, m => m.Contains("Fire background event") && m.Contains("ping"));
+                Assert.True(main.CanQuit());
+            });
         }
     }
 }
