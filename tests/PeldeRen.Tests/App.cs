@@ -27,10 +27,20 @@ namespace PeldeRen.Tests
         }
 
         /// <summary>
-        /// As at the start of the process: settings not loaded yet, nothing quitting.
+        /// As at the start of the process: no windows of earlier tests, settings not loaded yet,
+        /// nothing quitting.
         /// </summary>
         public static void Fresh()
         {
+            foreach (var window in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f is BrowserBase || f is FormBrowser).ToList())
+            {
+                window.Dispose();
+            }
+
+            GlobalBrowserInfo.Browsers.Clear();
+            GlobalBrowserInfo.Browsers2.Clear();
+            GlobalBrowserInfo.BrowserFocus.Clear();
+            GlobalBrowserInfo.BrowserStack.Clear();
             Settings.Global = new Settings();
             GlobalBrowserInfo.Quiting = false;
         }
