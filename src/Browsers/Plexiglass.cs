@@ -20,7 +20,7 @@ namespace PeldeRen.Browsers
             StartPosition = FormStartPosition.Manual;
             BackColor = startUp ? browser.BackColor : Color.Gray;
             Opacity = startUp ? 1 : 0.4;
-            Bounds = browser.RectangleToScreen(browser.ClientRectangle);
+            Follow(browser, EventArgs.Empty);
 
             browser.LocationChanged += Follow;
             browser.SizeChanged += Follow;

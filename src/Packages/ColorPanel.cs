@@ -6,9 +6,9 @@ namespace PeldeRen.Packages
 {
     /// <summary>
     /// A small window of colour swatches at a screen point. A swatch click closes it with color
-    /// set; closing it any other way (Escape or its close box) leaves Color.Empty. customButton, when not empty, is the text
-    /// of one more button whose choice sets customButtonSelected; moreColors adds a button that
-    /// opens the standard colour dialog.
+    /// set; closing it any other way (Escape or its close box) leaves Color.Empty. customButton,
+    /// when not empty, is the text of one more button whose choice sets customButtonSelected;
+    /// moreColors adds a button that opens the standard colour dialog.
     /// </summary>
     public class ColorPanel : Form
     {

@@ -108,13 +108,18 @@ namespace PeldeRen.Tests
         }
 
         /// <summary>
-        /// Clicks the item of the tray icon's menu (or one of its submenus) with that text.
+        /// The item of the tray icon's menu (or of one of its submenus) with that text.
         /// </summary>
-        public static void ClickMenu(FormMain main, string text)
+        public static System.Windows.Forms.ToolStripMenuItem MenuItem(FormMain main, string text)
         {
             System.Collections.Generic.IEnumerable<System.Windows.Forms.ToolStripMenuItem> Items(System.Windows.Forms.ToolStripItemCollection items) =>
                 items.OfType<System.Windows.Forms.ToolStripMenuItem>().SelectMany(item => new[] { item }.Concat(Items(item.DropDownItems)));
-            Items(main.NotifyIcon.ContextMenuStrip.Items).Single(item => item.Text == text).PerformClick();
+            return Items(main.NotifyIcon.ContextMenuStrip.Items).Single(item => item.Text == text);
+        }
+
+        public static void ClickMenu(FormMain main, string text)
+        {
+            MenuItem(main, text).PerformClick();
         }
 
         public static void Close(FormMain main)

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -18,14 +17,6 @@ namespace PeldeRen.Tests
     /// </summary>
     public class MainWindowTests
     {
-        [DllImport("user32.dll")]
-        private static extern IntPtr SendMessage(IntPtr window, int message, IntPtr wParam, IntPtr lParam);
-
-        private static void SystemCommand(Form window, int command)
-        {
-            SendMessage(window.Handle, 0x0112, new IntPtr(command), IntPtr.Zero);
-        }
-
         /// <summary>
         /// Opens the tray menu, so that its items show the current state, and closes it again.
         /// </summary>
@@ -33,12 +24,6 @@ namespace PeldeRen.Tests
         {
             main.NotifyIcon.ContextMenuStrip.Show(Point.Empty);
             main.NotifyIcon.ContextMenuStrip.Close();
-        }
-
-        private static ToolStripMenuItem MenuItem(FormMain main, string text)
-        {
-            return main.NotifyIcon.ContextMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(item => new[] { item }.Concat(item.DropDownItems.OfType<ToolStripMenuItem>()))
-                .SelectMany(item => new[] { item }.Concat(item.DropDownItems.OfType<ToolStripMenuItem>())).First(item => item.Text == text);
         }
 
         [Fact]
@@ -53,7 +38,7 @@ namespace PeldeRen.Tests
                 Assert.Equal(1, Registry.CurrentUser.OpenSubKey(zoom).GetValue("ZoomDisabled"));
                 Assert.Equal(100000, Registry.CurrentUser.OpenSubKey(zoom).GetValue("ZoomFactor"));
                 OpenMenu(main);
-                Assert.True(MenuItem(main, "Zoom uitschakelen").Checked);
+                Assert.True(App.MenuItem(main, "Zoom uitschakelen").Checked);
                 App.ClickMenu(main, "Zoom uitschakelen");
                 Assert.Null(Registry.CurrentUser.OpenSubKey(zoom).GetValue("ZoomDisabled"));
             });
@@ -65,11 +50,11 @@ namespace PeldeRen.Tests
             App.WithMain(new TestServer(), (main, server) =>
             {
                 OpenMenu(main);
-                Assert.False(MenuItem(main, "Proxy gebruiken").Available);
+                Assert.False(App.MenuItem(main, "Proxy gebruiken").Available);
                 Settings.Global.ProxyHost = "proxy.local";
                 Settings.Global.ProxyPort = 3128;
                 OpenMenu(main);
-                Assert.True(MenuItem(main, "Proxy gebruiken").Available);
+                Assert.True(App.MenuItem(main, "Proxy gebruiken").Available);
                 App.ClickMenu(main, "Proxy gebruiken");
                 Assert.True(JsonConvert.DeserializeObject<Settings>(File.ReadAllText(App.SettingsFile)).UseProxy);
             });
@@ -86,7 +71,7 @@ namespace PeldeRen.Tests
                     var main = App.Start();
                     try
                     {
-                        Assert.True(MenuItem(main, "Debug").Available);
+                        Assert.True(App.MenuItem(main, "Debug").Available);
                         Assert.Throws<ApplicationException>(() => App.ClickMenu(main, "Crash"));
                     }
                     finally
@@ -170,12 +155,12 @@ namespace PeldeRen.Tests
             App.WithMain(new TestServer(), (main, server) =>
             {
                 var child = WindowTests.OpenChild(main, new { Url = "index.html" });
-                SystemCommand(main, 4);
+                Ui.SystemCommand(main, 4);
                 Assert.False(main.Visible);
                 main.Show();
                 main.WindowState = FormWindowState.Minimized;
                 Ui.WaitUntil(() => main.WindowState == FormWindowState.Minimized);
-                SystemCommand(child, 1);
+                Ui.SystemCommand(child, 1);
                 Ui.WaitUntil(() => main.WindowState == FormWindowState.Normal);
             });
         }

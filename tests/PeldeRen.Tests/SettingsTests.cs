@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
 using Newtonsoft.Json;
@@ -11,9 +10,6 @@ namespace PeldeRen.Tests
 {
     public class SettingsTests
     {
-        [DllImport("user32.dll")]
-        private static extern IntPtr SendMessage(IntPtr window, int message, IntPtr wParam, IntPtr lParam);
-
         private static void Type(Form form, string name, string text)
         {
             Ui.Find<TextBox>(form).Single(t => t.Name == name).Text = text;
@@ -88,7 +84,7 @@ namespace PeldeRen.Tests
                     Ui.Find<CheckBox>(settings).Single().Checked = true;
                     Ui.Click(settings, "OK");
                 });
-                SendMessage(main.Handle, 0x0112, new IntPtr(3), IntPtr.Zero);
+                Ui.SystemCommand(main, 3);
                 Assert.Null(Settings.Global.GetUrlSettings(main.GetUrl()).Password);
                 Assert.Equal("\"\"", App.Execute(main, "GetSystemSetting", new { Setting = "password" }));
             });
