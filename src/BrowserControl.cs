@@ -45,6 +45,9 @@ namespace PeldeRen
             External = new BrowserExternal(this);
 
             browser.DocumentTitleChanged += OnDocumentTitleChanged;
+            // A loaded page has a new title too; Mono never raises DocumentTitleChanged, and its
+            // DocumentTitle stays empty until Document is read.
+            browser.DocumentCompleted += (sender, e) => _form.Text = browser.Document?.Title;
             // Script error dialogs appear only while debugging is active.
             browser.ScriptErrorsSuppressed = !Debugging.DebugActive;
             // Page script reaches External as window.external; WebBrowser accepts it only because

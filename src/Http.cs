@@ -60,7 +60,7 @@ namespace PeldeRen
 			{
 				var filePart = cdParts[1].Trim();
 				if (filePart.ToLower().IndexOf("filename=") == 0)
-					filename = filePart.Substring("filename=".Length);
+					filename = filePart.Substring("filename=".Length).Trim('"');
 			}
 			if ((cdParts == null) || (cdParts.Length == 0))
 			{

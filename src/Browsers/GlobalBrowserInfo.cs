@@ -162,7 +162,7 @@ namespace PeldeRen.Browsers
             }
             else
             {
-                szPath = uri1.AbsolutePath;
+                szPath = uri1.LocalPath;
             }
 
             return szPath;

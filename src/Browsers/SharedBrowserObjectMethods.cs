@@ -336,7 +336,7 @@ namespace PeldeRen.Browsers {
                 browser.StatusBarLabel.ResetForeColor();
             }
             else {
-                browser.StatusBar.ForeColor = Color.FromName(parameters.Color);
+                browser.StatusBarLabel.ForeColor = Color.FromName(parameters.Color);
             }
         }
 
@@ -2501,7 +2501,9 @@ namespace PeldeRen.Browsers {
             }
 
             try {
-                browser.GetUrl().DnsSafeHost.Substring(0, 1).ToUpper();
+                using (var image = new Bitmap(iconTempFile)) {
+                    browser.Icon = Icon.FromHandle(image.GetHicon());
+                }
             }
             catch (Exception e) {
                 Serilog.Log.Error(e, "Could not set {icon}, due to {error}", parameters.Icon, e);

@@ -152,6 +152,9 @@ namespace PeldeRen.Tests
                 var local = Text(App.Execute(main, "EnsureLocalUrlExtension", new { Url = "logo.gif", Extension = "png" }));
                 Assert.EndsWith("logo.png", local);
                 Assert.Equal("logo", File.ReadAllText(local));
+                var spaced = Path.Combine(TestFiles.Folder, "met spatie.txt");
+                File.WriteAllText(spaced, "lokaal");
+                Assert.Equal(spaced, Text(App.Execute(main, "EnsureLocalUrlExtension", new { Url = new System.Uri(spaced).AbsoluteUri })));
 
                 var saved = TestFiles.NewPath(".txt");
                 Ui.WhenShown<FormSaveExecuteFile>(choice =>

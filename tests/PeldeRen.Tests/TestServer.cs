@@ -60,7 +60,7 @@ namespace PeldeRen.Tests
             var response = new Response { Body = body, ContentType = contentType, Status = status };
             if (fileName != null)
             {
-                response.Headers["Content-Disposition"] = $"attachment; filename={fileName}";
+                response.Headers["Content-Disposition"] = $"attachment; filename=\"{fileName}\"";
             }
 
             _responses["/" + path] = response;

@@ -38,8 +38,11 @@ namespace PeldeRen.Tests
             {
                 var child = WindowTests.OpenChild(main, new { Url = "index.html", ShowStatus = true });
                 Assert.True(child.StatusBar.Visible);
-                App.Execute(child, "SetStatusBar", new { Text = "Klaar" });
+                App.Execute(child, "SetStatusBar", new { Text = "Klaar", Color = "Red" });
                 Assert.Equal("Klaar", child.StatusBarLabel.Text);
+                Assert.Equal(System.Drawing.Color.Red, child.StatusBarLabel.ForeColor);
+                App.Execute(child, "SetStatusBar", new { Text = "Zonder kleur" });
+                Assert.NotEqual(System.Drawing.Color.Red, child.StatusBarLabel.ForeColor);
                 Assert.Equal("1", App.Execute(child, "AddStatusBarSection", new { Width = 80, Text = "Regel 1", Color = "Red" }));
                 App.Execute(child, "UpdateStatusBarSection", new { Index = 1, Text = "Regel 2", BackgroundColor = "Yellow" });
                 Assert.Equal("Regel 2", child.StatusBar.Items[1].Text);
@@ -48,6 +51,21 @@ namespace PeldeRen.Tests
                 Assert.False(child.StatusBar.Visible);
                 App.Execute(child, "ResetStatusBar");
                 Assert.Single(child.StatusBar.Items.Cast<ToolStripItem>());
+            });
+        }
+
+        [Fact]
+        public void UpdateWindowGivesTheWindowTheIconOfThePage()
+        {
+            var png = File.ReadAllBytes(TestFiles.Image(24, 24, System.Drawing.Imaging.ImageFormat.Png));
+            App.WithMain(new TestServer().Add("icoon.png", png, "image/png"), (main, server) =>
+            {
+                App.Execute(main, "UpdateWindow", new { Icon = "icoon.png" });
+                var icon = main.Icon;
+                Assert.Equal(24, icon.Width);
+                Assert.Equal(System.Drawing.Color.Orange.ToArgb(), icon.ToBitmap().GetPixel(0, 0).ToArgb());
+                App.Execute(main, "UpdateWindow", new { Icon = "" });
+                Assert.Same(icon, main.Icon);
             });
         }
 
@@ -175,6 +193,7 @@ namespace PeldeRen.Tests
                 var window = Application.OpenForms.OfType<FormBrowser>().Single();
                 Assert.Equal("gegevens", external.Data);
                 Assert.Equal(500, window.Width);
+                Ui.WaitUntil(() => window.Text == "Testpagina");
                 external.SetTitle("Oud venster");
                 Assert.Equal("Oud venster", window.Text);
                 external.Close();
