@@ -173,5 +173,31 @@ namespace PeldeRen.Tests
                 Assert.Contains(server.Requests, r => r.Path == "/stukken/bel.wav");
             }, "stukken/");
         }
+
+        [Fact]
+        public void OpenFileHandsTheDownloadedFileToTheDesktopsProgram()
+        {
+            // This machine has no program to open files with: a recording xdg-open goes first on PATH.
+            var opener = Path.Combine(TestFiles.Folder, System.Guid.NewGuid().ToString("N"));
+            var opened = Path.Combine(opener, "geopend");
+            Directory.CreateDirectory(opener);
+            File.WriteAllText(Path.Combine(opener, "xdg-open"), $"#!/bin/sh\nprintf '%s' \"$1\" > {opened}\n");
+            System.Diagnostics.Process.Start("chmod", $"+x {opener}/xdg-open").WaitForExit();
+            var path = System.Environment.GetEnvironmentVariable("PATH");
+            System.Environment.SetEnvironmentVariable("PATH", opener + ":" + path);
+            try
+            {
+                App.WithMain(new TestServer().Add("brief.txt", Encoding.UTF8.GetBytes("brief"), fileName: "brief.txt"), (main, server) =>
+                {
+                    Assert.Equal("true", App.Execute(main, "OpenFile", new { Url = "brief.txt" }));
+                    Ui.WaitUntil(() => File.Exists(opened));
+                    Assert.Equal("brief", File.ReadAllText(File.ReadAllText(opened)));
+                });
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
     }
 }
