@@ -119,6 +119,7 @@ namespace PeldeRen.Tests
                 Ui.WaitUntil(() => child.WindowState == FormWindowState.Minimized);
 
                 App.Execute(main, "SetFocus", new { WindowId = child.GetWindowId() });
+                Ui.WaitUntil(() => child.WindowState == FormWindowState.Normal && App.Execute(child, "HasFocus") == "true");
                 main.Activate();
                 Ui.WaitUntil(() => App.Execute(main, "HasFocus") == "true");
                 Ui.Press(main.controlWebbrowser.webBrowser, Keys.Tab | Keys.Control);
