@@ -222,8 +222,7 @@ namespace PeldeRen.Browsers {
 
             var hSysMenu              = SystemMenu.GetSystemMenu(browser.Handle, false);
             var mItemCount            = SystemMenu.GetMenuItemCount(hSysMenu);
-            // The main window's own entries include one more item (Minimaliseren naar system tray).
-            var underBeforeExtendMenu = mItemCount - (browser == GlobalBrowserInfo.MainForm ? 6 : 5);
+            var underBeforeExtendMenu = mItemCount - OwnSystemMenuItems(browser);
 
             var ret = parameters.Id.GetValueOrDefault(browser.SysmenuNext++);
 
@@ -250,10 +249,18 @@ namespace PeldeRen.Browsers {
             }
 
             if (browser.HasExtraSystemMenu) {
-                SystemMenu.RemoveMenu(hSysMenu, mItemCount - (browser == GlobalBrowserInfo.MainForm ? 6 : 5), SystemMenu.MfByposition);
+                SystemMenu.RemoveMenu(hSysMenu, mItemCount - OwnSystemMenuItems(browser), SystemMenu.MfByposition);
             }
 
             browser.HasExtraSystemMenu = false;
+        }
+
+        /// <summary>
+        /// The items below the page's entries; the main window's own entries include one more
+        /// (Minimaliseren naar system tray).
+        /// </summary>
+        private static int OwnSystemMenuItems(BrowserBase browser) {
+            return browser == GlobalBrowserInfo.MainForm ? 6 : 5;
         }
 
         public void ShowStatusBar(BrowserBase browser) {
