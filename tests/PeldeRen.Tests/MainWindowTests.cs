@@ -121,7 +121,9 @@ namespace PeldeRen.Tests
                 App.Execute(main, "SetFocus", new { WindowId = child.GetWindowId() });
                 Ui.WaitUntil(() => child.WindowState == FormWindowState.Normal && App.Execute(child, "HasFocus") == "true");
                 main.Activate();
-                Ui.WaitUntil(() => App.Execute(main, "HasFocus") == "true");
+                // Ctrl+Tab goes on from the focus order, which the window's Activated event updates
+                // after it has the focus.
+                Ui.WaitUntil(() => App.Execute(main, "HasFocus") == "true" && GlobalBrowserInfo.BrowserFocus.Last() == main);
                 Ui.Press(main.controlWebbrowser.webBrowser, Keys.Tab | Keys.Control);
                 Ui.WaitUntil(() => App.Execute(child, "HasFocus") == "true");
             });
