@@ -187,9 +187,9 @@ namespace PeldeRen
 			string ext = FileSystem.getExtension(szFile);
 
 			// getExtension returns the whole name when it has no dot. So a name without an
-			// extension gives an empty basename. "a.tar.gz" gives "a.tar".
+			// extension is its own basename. "a.tar.gz" gives "a.tar".
 			if (ext == szFile)
-				return "";
+				return szFile;
 
 			return szFile.Substring(0, szFile.Length - ext.Length - 1);
 		}
@@ -437,7 +437,7 @@ namespace PeldeRen
 			// moment of the check.
 			if (File.Exists(szTempFile)) {
 				for(int i=1;i<10000;i++) {
-					szTempFile = szTempPath + fi.basename + "(" + i.ToString() +")." + fi.extension;
+					szTempFile = szTempPath + fi.basename + "(" + i.ToString() +")" + fi.filename.Substring(fi.basename.Length);
 					if (File.Exists(szTempFile) == false)
 						break;
 				}
@@ -535,9 +535,10 @@ namespace PeldeRen
 			string szCombined = System.IO.Path.Combine(szPath1, szPath2);
 
 			// Path.Combine returns szPath2 unchanged when it is rooted, so the StartsWith test
-			// rejects absolute second parts. The ".." test catches relative climbing: "C:\data" +
-			// "..\x" gives "C:\data\..\x", which still starts with "C:\data".
-			if (!szCombined.StartsWith(szPath1) || Array.IndexOf(szPath2.Split('\\', '/'), "..") != -1)
+			// rejects absolute second parts outside szPath1, "C:\data2\x" too. The ".." test
+			// catches relative climbing: "C:\data" + "..\x" gives "C:\data\..\x", which still
+			// starts with "C:\data\".
+			if (!(szCombined + Path.DirectorySeparatorChar).StartsWith(szPath1.TrimEnd('\\', '/') + Path.DirectorySeparatorChar) || Array.IndexOf(szPath2.Split('\\', '/'), "..") != -1)
 				throw new Exception("No safe path, so go to hell");
 
 			return szCombined;
@@ -578,7 +579,8 @@ namespace PeldeRen
 			}
 
 
-			string szExtension = FileSystem.getExtension(ret);
+			// A name without a dot keeps no extension.
+			string szExtension = ret.IndexOf('.') == -1 ? "" : "." + FileSystem.getExtension(ret);
 			ret = getBaseName(ret);
 
 			// Basenames longer than 160 characters are cut to 156. The extension is not counted or
@@ -586,7 +588,7 @@ namespace PeldeRen
 			if (ret.Length > 160)
 				ret = ret.Remove(156);
 
-			return ret + "." + szExtension;
+			return ret + szExtension;
 		}
 
 		
@@ -648,12 +650,11 @@ namespace PeldeRen
 			System.IO.DirectoryInfo[] directories = directory.GetDirectories();
 
 			try {
-				// Target paths come from replacing sourceDir with targetDir in each file path. Any
-				// exception ends the copy without being reported, so the method returns normally
-				// after a partial copy.
+				// Target paths put targetDir in place of sourceDir at the start of each file path.
+				// Any exception ends the copy and goes on to the caller.
 				foreach (string szFile in System.IO.Directory.GetFiles(sourceDir)) {
 					System.IO.FileInfo fi = new System.IO.FileInfo(szFile);
-					System.IO.FileInfo targetFile = new System.IO.FileInfo(szFile.Replace(sourceDir, targetDir));
+					System.IO.FileInfo targetFile = new System.IO.FileInfo(targetDir + szFile.Substring(sourceDir.Length));
 
 					ensureDirectory(getFolderName(targetFile.FullName));
 					System.IO.File.Copy(fi.FullName, targetFile.FullName, overwrite);
@@ -665,6 +666,7 @@ namespace PeldeRen
 				}
 			}
 			catch (Exception) {
+				throw;
 			}
 		}
 
@@ -807,13 +809,12 @@ namespace PeldeRen
 		public static byte[] getFile(string szPath) {
 			if (!File.Exists(szPath))
 				throw new FileNotFoundException();
-			System.IO.FileStream fs = File.OpenRead(szPath);
-			// Passing the file length as the hint lets a file be read into a single buffer. A
-			// zero-length file gives hint 0, so getStream falls back to 32768 and returns an empty
-			// array.
-			byte[] ret = getStream(fs, (int)fs.Length);
-			fs.Close();
-			return ret;
+			using (System.IO.FileStream fs = File.OpenRead(szPath)) {
+				// Passing the file length as the hint lets a file be read into a single buffer. A
+				// zero-length file gives hint 0, so getStream falls back to 32768 and returns an
+				// empty array.
+				return getStream(fs, (int)fs.Length);
+			}
 		}
 
 		/// <summary>
@@ -827,9 +828,8 @@ namespace PeldeRen
 			try {
 				// FileMode.Create truncates an existing file. Errors go to the console and are
 				// reported only through the false result.
-				System.IO.BinaryWriter bw = new BinaryWriter(new FileStream(szFile, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite));
-				bw.Write(data);
-				bw.Close();
+				using (System.IO.BinaryWriter bw = new BinaryWriter(new FileStream(szFile, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite)))
+					bw.Write(data);
 				bRet = true;
 			}
 			catch(Exception ex) {
@@ -856,9 +856,8 @@ namespace PeldeRen
 			// without an error.
 			while (!bWrite && iTrys < 8) {
 				try {
-					System.IO.StreamWriter sw = System.IO.File.AppendText(szFile);
-					sw.Write(szMessage + sw.NewLine);
-					sw.Close();
+					using (System.IO.StreamWriter sw = System.IO.File.AppendText(szFile))
+						sw.Write(szMessage + sw.NewLine);
 					bWrite = true;
 				}
 				catch (Exception) {
@@ -873,7 +872,7 @@ namespace PeldeRen
 
 		public static string getExtensionByMime(string szMime) {
 
-			Microsoft.Win32.RegistryKey hkey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(@"MIME\Database\Content type");
+			using (Microsoft.Win32.RegistryKey hkey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(@"MIME\Database\Content type"))
 			// Returns "" when the key or the value is missing. A leading dot is removed from the
 			// result.
 			if (hkey != null) {

@@ -392,6 +392,9 @@ namespace PeldeRen
 				this.labelType.Text = Shell.getFileDescription(szTempFile);
 				FileSystem.deleteFile(szTempFile);
 				this.labelSize.Text = Convert.toByteString(info.size);
+				// The local file is complete at once: auto-download mode and hidden buttons end the
+				// dialog as a finished download does.
+				this.DownloadDone(new Http.DownloadInfo { File = this.m_szLocalfile, Size = nSize, Complete = true });
 				return;
 			}
 			// Download URI

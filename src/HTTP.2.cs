@@ -89,8 +89,8 @@ namespace PeldeRen
         }
         /// <summary>
         /// Order of precedence: the custom header wins, then Content-Disposition, then the last
-        /// part of the URL path. The path is used only when Content-Disposition is missing. A
-        /// header that is present but cannot be parsed yields an empty name.
+        /// part of the URL path. The path is used when Content-Disposition is missing or gives
+        /// no file name.
         /// </summary>
         static public string getFileNameFromResponse(HttpWebResponse response)
         {
@@ -119,7 +119,7 @@ namespace PeldeRen
                     }
                 }
             }
-            else
+            if (szFilename == "")
             {
                 FileSystem.FileInfo info = new FileSystem.FileInfo(response.ResponseUri.LocalPath);
                 szFilename = info.filename;
@@ -344,7 +344,7 @@ namespace PeldeRen
                 szFilename = getFileNameFromResponse(response);
                 if (response.Headers["Location"] != null) // we have to follow it now
                 {
-                    fileToDownload = new Uri(response.Headers["Location"]);
+                    fileToDownload = new Uri(fileToDownload, response.Headers["Location"]);
                 }
             }
             catch (WebException error)
@@ -373,10 +373,8 @@ namespace PeldeRen
                         szCurrentFile = FileSystem.getTempFileUsingFilename(szFilename);
                         if (client.ResponseHeaders["Content-Length"] != null)
                         {
-                            int iLength = 0;
-                            // int.TryParse fails for lengths above int.MaxValue (about 2 GB), so
-                            // such files keep a size of -1.
-                            int.TryParse(client.ResponseHeaders["Content-Length"], out iLength);
+                            Int64 iLength = 0;
+                            Int64.TryParse(client.ResponseHeaders["Content-Length"], out iLength);
                             if (iLength > 0)
                             {
                                 iFileSize = iLength;
@@ -438,8 +436,10 @@ namespace PeldeRen
                         inputStream.Close();
                     }
                 }
-                catch (WebException)
+                catch (Exception error)
                 {
+                    FileSystem.deleteFile(szCurrentFile);
+                    this.downloadError(error as WebException ?? new WebException(error.Message, error));
                     return;
                 }
             }

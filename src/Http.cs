@@ -62,7 +62,7 @@ namespace PeldeRen
 				if (filePart.ToLower().IndexOf("filename=") == 0)
 					filename = filePart.Substring("filename=".Length).Trim('"');
 			}
-			if ((cdParts == null) || (cdParts.Length == 0))
+			if (filename.Length == 0)
 			{
 				var fileInfo = new FileSystem.FileInfo(response.ResponseUri.LocalPath);
 				filename = fileInfo.filename;
@@ -268,7 +268,7 @@ namespace PeldeRen
 
 				filename = GetFileNameFromResponse(headResponse);
 				if (headResponse.Headers["Location"] != null)
-					fileToDownload = new Uri(headResponse.Headers["Location"]);
+					fileToDownload = new Uri(fileToDownload, headResponse.Headers["Location"]);
 			}
 			catch (WebException error)
 			{
@@ -293,8 +293,8 @@ namespace PeldeRen
 						file = FileSystem.getTempFileUsingFilename(filename);
 						if (wc.ResponseHeaders["Content-Length"] != null)
 						{
-							var sizett = 0;
-							int.TryParse(wc.ResponseHeaders["Content-Length"], out sizett);
+							long sizett = 0;
+							long.TryParse(wc.ResponseHeaders["Content-Length"], out sizett);
 							if (sizett > 0)
 								size = sizett;
 							var freeSpace = FileSystem.getFreeSpace(file);
@@ -339,9 +339,10 @@ namespace PeldeRen
 						readStream.Close();
 					}
 				}
-				catch (WebException)
+				catch (Exception error)
 				{
-					DownloadDone(null);
+					FileSystem.deleteFile(file);
+					DownloadError(error as WebException ?? new WebException(error.Message, error));
 					return;
 				}
 			}

@@ -66,9 +66,9 @@ namespace PeldeRen {
             try {
                 data = File.ReadAllText(_settingsFile);
                 Log.Verbose("Settings content length {0}", data.Length);
-                // An empty file is replaced by its backup and read again. If the backup is empty
-                // too, the user is told below.
-                if (string.IsNullOrEmpty(data)) {
+                // An empty file is replaced by its backup, if there is one, and read again. If
+                // the backup is empty or missing too, the user is told below.
+                if (string.IsNullOrEmpty(data) && File.Exists(_settingsFile + ".bak")) {
                     File.Delete(_settingsFile);
                     File.Copy(_settingsFile + ".bak", _settingsFile);
                     data = File.ReadAllText(_settingsFile);

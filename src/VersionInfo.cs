@@ -62,12 +62,11 @@ namespace PeldeRen
         }
 
         /// <summary>
-        /// Compares major.minor as a decimal first, then the build. As decimals 2.10 equals 2.1,
-        /// and 2.10 ranks below 2.9.
+        /// Compares major, then minor as a whole number (2.10 is above 2.9), then the build.
         /// </summary>
         public static int CompareTo(VersionParse version)
         {
-            int iAns = decimal.Compare(Version, version.Version);
+            int iAns = Major != version.Major ? Major.CompareTo(version.Major) : Minor.CompareTo(version.Minor);
             if(iAns != 0)
             {
                 return iAns;

@@ -95,11 +95,11 @@ namespace PeldeRen
         }
 
         /// <summary>
-        /// Decimal comparison means minor 10 is below minor 9, because 1.10 &lt; 1.9.
+        /// Compares major, then minor as a whole number (1.10 is above 1.9), then the build.
         /// </summary>
         public int CompareTo(VersionParse version)
         {
-            int iAns = decimal.Compare(Version, version.Version);
+            int iAns = Major != version.Major ? Major.CompareTo(version.Major) : Minor.CompareTo(version.Minor);
             if (iAns != 0)
             {
                 return iAns;

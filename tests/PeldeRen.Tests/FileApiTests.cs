@@ -174,6 +174,63 @@ namespace PeldeRen.Tests
             }, "stukken/");
         }
 
+        private static JObject DownloadFile(FormMain main, string url)
+        {
+            return JObject.Parse(App.Execute(main, "DownloadFile", new { Url = url }));
+        }
+
+        [Fact]
+        public void ADownloadTakesItsNameRedirectAndProxyAsTheServerAndSettingsGiveThem()
+        {
+            var brief = Encoding.UTF8.GetBytes("brief");
+            var proxy = new TestServer(proxy: true).Add("stukken/brief.txt", brief);
+            var server = new TestServer().Add("stukken/brief.txt", brief).Add("stukken/rapport", brief, fileName: "rapport")
+                .Add("stukken/verhuisd", new byte[0], status: 302, location: "/stukken/brief.txt");
+            App.WithMain(server, (main, _) =>
+            {
+                Assert.Equal("rapport", (string)DownloadFile(main, "rapport")["fileName"]);
+                Assert.Equal("brief", File.ReadAllText((string)DownloadFile(main, "verhuisd")["downloadedFile"]));
+
+                var local = Path.Combine(TestFiles.Folder, "lokaal.txt");
+                File.WriteAllText(local, "lokaal");
+                var download = DownloadFile(main, new System.Uri(local).AbsoluteUri);
+                Assert.True((bool)download["ok"]);
+                Assert.Equal(local, (string)download["downloadedFile"]);
+
+                using (proxy)
+                {
+                    Settings.Global.UseProxy = true;
+                    Settings.Global.ProxyHost = "127.0.0.1";
+                    Settings.Global.ProxyPort = new System.Uri(proxy.Url).Port;
+                    // Only the proxy knows this host (Mono sends no loopback address through a proxy).
+                    Assert.Equal("brief", File.ReadAllText((string)DownloadFile(main, "http://archief.example/stukken/brief.txt")["downloadedFile"]));
+                    Assert.Contains(proxy.Requests, r => r.Method == "GET" && r.Path == "/stukken/brief.txt");
+                }
+            }, "stukken/");
+        }
+
+        [Fact]
+        public void ADownloadThatCannotBeWrittenIsShownAsAnError()
+        {
+            App.WithMain(new TestServer().Add("bezet.txt", Encoding.UTF8.GetBytes("bezet"), fileName: "bezet.txt"), (main, server) =>
+            {
+                // A folder where the download's file would go.
+                var folder = Path.Combine(Settings.TempFolder, "bezet.txt");
+                Directory.CreateDirectory(folder);
+                try
+                {
+                    string error = null;
+                    Ui.WhenMessageBox(text => error = text);
+                    Assert.False((bool)DownloadFile(main, "bezet.txt")["ok"]);
+                    Assert.StartsWith("An error", error);
+                }
+                finally
+                {
+                    Directory.Delete(folder);
+                }
+            });
+        }
+
         [Fact]
         public void OpenFileHandsTheDownloadedFileToTheDesktopsProgram()
         {

@@ -11,7 +11,7 @@ namespace PeldeRen.Tests
 {
     /// <summary>
     /// A small HTTP server on 127.0.0.1: each path answers with the content given for it (404
-    /// otherwise), and every request is recorded.
+    /// otherwise), and every request is recorded. As a proxy it answers for any host.
     /// </summary>
     public sealed class TestServer : IDisposable
     {
@@ -37,14 +37,14 @@ namespace PeldeRen.Tests
 
         public string Url { get; }
 
-        public TestServer()
+        public TestServer(bool proxy = false)
         {
             var socket = new TcpListener(IPAddress.Loopback, 0);
             socket.Start();
             var port = ((IPEndPoint)socket.LocalEndpoint).Port;
             socket.Stop();
             Url = $"http://127.0.0.1:{port}/";
-            _listener.Prefixes.Add(Url);
+            _listener.Prefixes.Add(proxy ? $"http://+:{port}/" : Url);
             _listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
             Page("index.html", "Testpagina");
@@ -55,12 +55,17 @@ namespace PeldeRen.Tests
             return Add(path, Encoding.UTF8.GetBytes($"<html><head><title>{title}</title></head><body></body></html>"));
         }
 
-        public TestServer Add(string path, byte[] body, string contentType = "application/octet-stream", int status = 200, string fileName = null)
+        public TestServer Add(string path, byte[] body, string contentType = "application/octet-stream", int status = 200, string fileName = null, string location = null)
         {
             var response = new Response { Body = body, ContentType = contentType, Status = status };
             if (fileName != null)
             {
                 response.Headers["Content-Disposition"] = $"attachment; filename=\"{fileName}\"";
+            }
+
+            if (location != null)
+            {
+                response.Headers["Location"] = location;
             }
 
             _responses["/" + path] = response;
