@@ -62,7 +62,6 @@ namespace PeldeRen {
         public Browser() {
             InitializeComponent();
             webBrowser.DocumentTitleChanged += webBrowser_DocumentTitleChanged;
-            webBrowser.DocumentCompleted += webBrowser_DocumentCompleted;
             CoInternetSetFeatureEnabled(FEATURE_DISABLE_NAVIGATION_SOUNDS, SET_FEATURE_ON_PROCESS, true);
             OriginalUserAgent = GetUserAgent();
             ChangeUserAgent("PeldeRen Browser v" + VersionInfo.VersionString);

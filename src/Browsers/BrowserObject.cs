@@ -47,8 +47,9 @@ namespace PeldeRen.Browsers
             object params1 = null;
             try
             {
-                // A null parameters string passes null as the second argument rather than failing.
-                if (parameters != null)
+                // A null parameters string passes null as the second argument rather than failing;
+                // a method taking only the browser ignores the parameters.
+                if (parameters != null && methodInfo.GetParameters().Length == 2)
                 {
                     params1 = JsonConvert.DeserializeObject(parameters, methodInfo.GetParameters()[1].ParameterType);
                 }

@@ -177,6 +177,12 @@ namespace PeldeRen.Browsers
                     var file = FileSystem.getTempFileUsingFilename("RemoteSupport.exe");
                     client.DownloadFileCompleted += (o, args) =>
                     {
+                                if (args.Error != null || args.Cancelled)
+                                {
+                                    MessageBox.Show("Er is een fout opgetreden tijdens het opvragen van de remote support applicatie", "PeldeRen", MessageBoxButtons.OK,
+                                        MessageBoxIcon.Error);
+                                    return;
+                                }
                                 KillTeamviewer();
                                 Process.Start(file);
                     };
@@ -201,6 +207,12 @@ namespace PeldeRen.Browsers
                     var file = FileSystem.getTempFileUsingFilename("Anydesk.exe");
                     client.DownloadFileCompleted += (o, args) =>
                     {
+                            if (args.Error != null || args.Cancelled)
+                            {
+                                MessageBox.Show("Er is een fout opgetreden tijdens het opvragen van de remote support applicatie", "PeldeRen", MessageBoxButtons.OK,
+                                    MessageBoxIcon.Error);
+                                return;
+                            }
                             KillTeamviewer();
                             Process.Start(file);
                      

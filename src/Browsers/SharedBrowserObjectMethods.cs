@@ -38,6 +38,7 @@ namespace PeldeRen.Browsers {
         private readonly Dictionary<string, string> _globalDataDictionary = new Dictionary<string, string>();
         public readonly  System.Windows.Forms.Timer TimerBalloon       = new System.Windows.Forms.Timer();
         private          System.Windows.Forms.Timer _timerFlash;
+        private          System.Threading.Timer     _timerFocusWord;
         private          int                        _flashCounter;
         private          double                     _sent;
         private          double                     _speed;
@@ -567,7 +568,7 @@ namespace PeldeRen.Browsers {
                                          ["height"] = newHeight,
                                      };
                         if (parameters.Output.Length > 0) {
-                            SaveBitmap(parameters.Output, newImage, encoder, parameters.Quality);
+                            SaveBitmap(parameters.Output, newImage, encoder, parameters.Quality == 0 ? 100 : parameters.Quality);
                         }
 
                         return new Dictionary<string, object> {
@@ -764,8 +765,9 @@ namespace PeldeRen.Browsers {
                 Word.document.focus(doc);
                 Com.disposeObject(ref doc);
 
-                var timer = new System.Threading.Timer(FocusWord);
-                timer.Change(1000, -1);
+                _timerFocusWord?.Dispose();
+                _timerFocusWord = new System.Threading.Timer(FocusWord);
+                _timerFocusWord.Change(1000, -1);
             }
             else {
                 System.Windows.Forms.MessageBox.Show("Could not open Microsoft Word", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -944,8 +946,9 @@ namespace PeldeRen.Browsers {
                     Thread.Sleep(500);
                     Com.disposeObject(ref obj);
                 }
-                else {
-                    // PDF
+
+                {
+                    // PDF, also after the Word documents of a mixed list
                     foreach (var url in urls.Where(x => String.Compare(x.Format, "pdf", StringComparison.OrdinalIgnoreCase) == 0)) {
                         parameters.File = url.Url;
                         parameters.Print = url.Print;
@@ -1309,7 +1312,8 @@ namespace PeldeRen.Browsers {
                     }
                 }
             }
-            catch {
+            catch (Exception ex) {
+                browser.LogFatal("Error printing pdf: {0}", ex.ToString());
             }
         }
 
@@ -1404,8 +1408,9 @@ namespace PeldeRen.Browsers {
         }
 
         public string GetRegistryRootCurrentUser(BrowserBase browser) {
-            var root = Registry.CurrentUser.CreateSubKey("Software\\PeldeRen");
-            return root?.ToString();
+            using (var root = Registry.CurrentUser.CreateSubKey("Software\\PeldeRen")) {
+                return root?.ToString();
+            }
         }
 
         public class RegistryKeyParameters {
@@ -1414,22 +1419,28 @@ namespace PeldeRen.Browsers {
 
         public bool GetRegistryKeyExists(BrowserBase browser, RegistryKeyParameters parameters) {
             var k = new RegistryKeyParse(parameters.Key);
-            return k.RegKey?.OpenSubKey(k.ToString()) != null;
+            using (var key = k.RegKey?.OpenSubKey(k.ToString())) {
+                return key != null;
+            }
         }
 
         public object GetRegistrySubkeys(BrowserBase browser, RegistryKeyParameters parameters) {
             var k = new RegistryKeyParse(parameters.Key);
-            var reg = k.RegKey?.OpenSubKey(k.ToString());
-            if (reg == null) {
-                return null;
-            }
+            using (var reg = k.RegKey?.OpenSubKey(k.ToString())) {
+                if (reg == null) {
+                    return null;
+                }
 
-            return reg.GetSubKeyNames();
+                return reg.GetSubKeyNames();
+            }
         }
 
         public object GetRegistryValue(BrowserBase browser, RegistryKeyParameters parameters) {
             var key = new RegistryKeyParse(parameters.Key);
-            var v   = key.RegKey?.OpenSubKey(key.SubKey)?.GetValue(key.KeyName);
+            object v;
+            using (var subKey = key.RegKey?.OpenSubKey(key.SubKey)) {
+                v = subKey?.GetValue(key.KeyName);
+            }
             if (v == null) {
                 return null;
             }
@@ -1451,7 +1462,9 @@ namespace PeldeRen.Browsers {
                 return;
             }
 
-            key.RegKey.CreateSubKey(key.SubKey)?.SetValue(key.KeyName, parameters.Value);
+            using (var subKey = key.RegKey.CreateSubKey(key.SubKey)) {
+                subKey?.SetValue(key.KeyName, parameters.Value);
+            }
         }
 
         private class RegistryKeyParse {
@@ -1930,7 +1943,9 @@ namespace PeldeRen.Browsers {
             }
 
             if (parameters.Async) {
-                BackgroundUpload(browser, parameters, parameters.File, parameters.Url);
+                foreach (var item in list) {
+                    BackgroundUpload(browser, parameters, item.Path, parameters.Url);
+                }
                 return true;
             }
 
@@ -1990,10 +2005,6 @@ namespace PeldeRen.Browsers {
         }
 
         private void BackgroundUpload(BrowserBase browser, UploadParameters parameters, string file, string url) {
-            browser.WebClient                        =  new WebClient();
-            browser.WebClient.UploadFileCompleted    += WebClientOnUploadFileCompleted;
-            browser.WebClient.UploadProgressChanged  += WebClientOnUploadProgressChanged;
-
             var tempFile = new FileInfo(file);
             if (!tempFile.Exists) {
                 throw new Exception(file + " is not found");
@@ -2008,6 +2019,10 @@ namespace PeldeRen.Browsers {
                 catch (Exception) {
                 }
             }
+
+            browser.WebClient                        =  new WebClient();
+            browser.WebClient.UploadFileCompleted    += WebClientOnUploadFileCompleted;
+            browser.WebClient.UploadProgressChanged  += WebClientOnUploadProgressChanged;
 
             UploadStart = DateTime.Now;
             browser.WebClient.UploadFileAsync(new Uri(browser.GetUrl(), url), "POST", file, browser);
@@ -2040,7 +2055,7 @@ namespace PeldeRen.Browsers {
 
         private void WebClientOnUploadFileCompleted(object sender, UploadFileCompletedEventArgs uploadFileCompletedEventArgs) {
             var       d       = new Dictionary<string, object> {
-                ["event"]        = "complete",
+                ["event"]        = uploadFileCompletedEventArgs.Error == null ? "complete" : "error",
                 ["duration"]     = _time,
                 ["averagespeed"] = _speed.ToString("0.00", CultureInfo.InvariantCulture),
                 ["filesize"]     = _total.ToString("0", CultureInfo.InvariantCulture),
@@ -2048,6 +2063,7 @@ namespace PeldeRen.Browsers {
             };
             var browser = (BrowserBase)uploadFileCompletedEventArgs.UserState;
             GlobalBrowserInfo.GetBrowserInfoById(browser.GetWindowId())?.FireEventBackground("uploadProgress", d);
+            ((WebClient)sender).Dispose();
             browser.WebClient = null;
             _sent             = 0;
             _total            = 0;

@@ -50,8 +50,13 @@ namespace PeldeRen.Tests
         /// </summary>
         public static FormMain Start(params string[] args)
         {
+            return Start(() => new FormMain(args));
+        }
+
+        public static FormMain Start(Func<FormMain> create)
+        {
             Fresh();
-            return Show(new FormMain(args));
+            return Show(create());
         }
 
         public static FormMain Show(FormMain main)
@@ -66,10 +71,11 @@ namespace PeldeRen.Tests
         /// <summary>
         /// The main window on that address, once the page has loaded.
         /// </summary>
-        public static FormMain StartOn(string url)
+        public static FormMain StartOn(string url, Func<string[], FormMain> create = null)
         {
             DeleteSettings();
-            var main = Start("/URL=" + url);
+            var args = new[] { "/URL=" + url };
+            var main = Start(() => create == null ? new FormMain(args) : create(args));
             Ui.WaitUntil(() => main.GetUrl() != null);
             return main;
         }
@@ -77,13 +83,13 @@ namespace PeldeRen.Tests
         /// <summary>
         /// The test on a main window on the server's page, closed afterwards, with the server.
         /// </summary>
-        public static void WithMain(TestServer server, Action<FormMain, TestServer> test, string page = "")
+        public static void WithMain(TestServer server, Action<FormMain, TestServer> test, string page = "", Func<string[], FormMain> create = null)
         {
             using (server)
             {
                 Ui.Run(() =>
                 {
-                    var main = StartOn(server.Url + page);
+                    var main = StartOn(server.Url + page, create);
                     try
                     {
                         test(main, server);

@@ -61,6 +61,20 @@ namespace PeldeRen.Tests
         }
 
         [Fact]
+        public void RemoteSupportThatCannotBeFetchedIsShownAsAnError()
+        {
+            App.WithMain(new TestServer(), (main, server) =>
+            {
+                // The support host (support.example) is never reached from here.
+                string error = null;
+                Ui.WhenMessageBox(text => error = text);
+                App.ClickMenu(main, "Remote support opstarten");
+                Ui.WaitUntil(() => error != null);
+                Assert.StartsWith("Er is een fout", error);
+            });
+        }
+
+        [Fact]
         public void InDebugModeTheTrayMenuCrashesOnRequest()
         {
             using (var server = new TestServer())

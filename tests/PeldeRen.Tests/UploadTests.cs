@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -9,6 +10,32 @@ namespace PeldeRen.Tests
 {
     public class UploadTests
     {
+        /// <summary>
+        /// The main window, keeping the events that it hands to its page.
+        /// </summary>
+        private class PageEvents : FormMain
+        {
+            public readonly ConcurrentQueue<Tuple<string, object>> Events = new ConcurrentQueue<Tuple<string, object>>();
+
+            public PageEvents(string[] args) : base(args)
+            {
+            }
+
+            public override void FireEventBackground(string name, object value)
+            {
+                Events.Enqueue(Tuple.Create(name, value));
+                base.FireEventBackground(name, value);
+            }
+        }
+
+        /// <summary>
+        /// The "event" of each end of an upload that the page was told of.
+        /// </summary>
+        private static string[] UploadEnds(FormMain main)
+        {
+            return ((PageEvents)main).Events.Where(e => e.Item1 == "uploadProgress").Select(e => (string)((System.Collections.Generic.Dictionary<string, object>)e.Item2)["event"]).ToArray();
+        }
+
         private static string NewFile(string content)
         {
             var path = TestFiles.NewPath(".txt");
@@ -72,6 +99,22 @@ namespace PeldeRen.Tests
                 Assert.True(Posted(server, "upload", "op-de-achtergrond"));
                 Assert.Contains(LogSink.Messages, m => m.Contains("Fire background event") && m.Contains("uploadProgress"));
             });
+        }
+
+        [Fact]
+        public void AnAsyncUploadTakesTheListGivenAndReportsAFailure()
+        {
+            App.WithMain(new TestServer().Add("upload", new byte[0]).Add("fout", new byte[0], status: 500), (main, server) =>
+            {
+                Assert.Equal("true", App.Execute(main, "Upload", new { Files = NewFile("async-een") + "\n" + NewFile("async-twee"), Url = "upload", Async = true }));
+                Ui.WaitUntil(() => UploadEnds(main).Length == 2);
+                Assert.True(Posted(server, "upload", "async-een") && Posted(server, "upload", "async-twee"));
+
+                Assert.Throws<TargetInvocationException>(() => App.Execute(main, "Upload", new { Files = TestFiles.NewPath(".txt"), Url = "upload", Async = true }));
+                Assert.Equal("true", App.Execute(main, "Upload", new { File = NewFile("naar-een-fout"), Url = "fout", Async = true }));
+                Ui.WaitUntil(() => UploadEnds(main).Length == 3);
+                Assert.Equal(new[] { "complete", "complete", "error" }, UploadEnds(main));
+            }, create: args => new PageEvents(args));
         }
     }
 }

@@ -22,10 +22,13 @@ namespace PeldeRen.Tests
         [Fact]
         public void TheMainWindowShowsThePageItWasStartedOn()
         {
+            LogSink.Start();
             App.WithMain(new TestServer(), (main, server) =>
             {
                 Assert.Equal(new Uri(server.Url + "index.html"), main.GetUrl());
                 Assert.Equal("Testpagina (PeldeRen)", main.Text);
+                // One loaded page is one title update.
+                Assert.Single(LogSink.Messages, m => m.Contains("Update title to"));
             }, "index.html");
         }
 
