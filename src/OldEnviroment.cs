@@ -18,12 +18,14 @@ namespace PeldeRen
         public static string registeredOwner {
             get {
                 // Throws if the registry key is missing, and returns null if the value is absent.
-                return (string)Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows NT\\CurrentVersion").GetValue("RegisteredOwner");
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows NT\\CurrentVersion"))
+                    return (string)key.GetValue("RegisteredOwner");
             }
         }
         public static string registeredCompany {
             get {
-                return (string)Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows NT\\CurrentVersion").GetValue("RegisteredOrganization");
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows NT\\CurrentVersion"))
+                    return (string)key.GetValue("RegisteredOrganization");
             }
         }
         public static string userName {

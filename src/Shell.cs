@@ -15,10 +15,10 @@ namespace PeldeRen
         private struct SHFILEINFO
         {
             public IntPtr hIcon;
-            public IntPtr iIcon;
+            public int iIcon;
             public uint dwAttributes;
 
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
             public string szDisplayName;
 
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
@@ -38,6 +38,9 @@ namespace PeldeRen
         [DllImport("shell32.dll")]
         private static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbSizeFileInfo, uint uFlags);
 
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
+
         public static Icon getShellIconLargeByExtension(string szExtension)
         {
             // The shell only needs a file with the right extension to pick an icon, so a temporary
@@ -55,8 +58,11 @@ namespace PeldeRen
             if (SHGetFileInfo(szFile, 0, ref shinfo, (uint)
                 Marshal.SizeOf(shinfo), SHGFI_ICON) == IntPtr.Zero)
             { return null; }
-            // The Icon wraps the native handle without taking ownership of it.
-            return Icon.FromHandle(shinfo.hIcon);
+            // Icon.FromHandle does not own the native handle, so a copy is returned and the
+            // handle destroyed.
+            Icon icon = (Icon)Icon.FromHandle(shinfo.hIcon).Clone();
+            DestroyIcon(shinfo.hIcon);
+            return icon;
         }
 
         public static string getFileDescription(string szFile)
@@ -86,7 +92,7 @@ namespace PeldeRen
             string ans = "application/unknown";
             // The MIME type comes from the extension's "Content Type" value under
             // HKEY_CLASSES_ROOT, falling back to application/unknown.
-            RegistryKey key = Registry.ClassesRoot.OpenSubKey(szExtension);
+            using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(szExtension))
             if (key != null && key.GetValue("Content Type") != null)
             {
                 ans = key.GetValue("Content Type").ToString();

@@ -76,7 +76,7 @@ namespace PeldeRen
         /// request of 600 against a current 300 writes 300. The method returns the temp file paths
         /// in scan order, and returns an empty list when the user cancels device selection.
         /// </summary>
-        public static System.Collections.ArrayList Scan(int hDpi, int vDpi, bool useADF)
+        public static System.Collections.ArrayList Scan(int hDpi, int vDpi, bool useADF, bool showItemDialog)
         {
             device = null;
             System.Collections.ArrayList rgItems = new System.Collections.ArrayList();
@@ -124,12 +124,15 @@ namespace PeldeRen
             catch (System.Exception e)
             {
                 // The code reports this as "no WIA-compatible scanners". After the message, device
-                // is still null, so the throw below follows. Any other failure returns the empty
-                // list.
+                // is still null, so the throw below follows. Any other failure is shown and
+                // returns the empty list.
                 if (e.Message.IndexOf(@"0x80210015", StringComparison.Ordinal) != -1)
                     MessageBox.Show("There are no WIA-compatible scanners attached to this machine", "Scanning", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 else
+                {
+                    MessageBox.Show(e.Message, "Scanning", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     return rgItems;
+                }
             }
 
             if (device == null)
@@ -139,12 +142,15 @@ namespace PeldeRen
             oItem = Com.getProperty(Com.getProperty(device, "Items"), "Item", 1);
             oProperties = Com.getProperty(device, "Properties");
             cProps = (int)Com.getDefaultProperty(oProperties, "Count");
+            object oItemProperties = Com.getProperty(oItem, "Properties");
+            int cItemProps = (int)Com.getDefaultProperty(oItemProperties, "Count");
 
             // The first pass records whether the device exposes document handling and keeps the
-            // status property for the feeder loop. It also clamps the two resolution properties.
-            for (i = 0; i < cProps; i++)
+            // status property for the feeder loop. It also clamps the two resolution properties,
+            // which are the item's: its properties follow the device's in this pass.
+            for (i = 0; i < cProps + cItemProps; i++)
             {
-                object oProperty = Com.getProperty(oProperties, "Item", i + 1);
+                object oProperty = i < cProps ? Com.getProperty(oProperties, "Item", i + 1) : Com.getProperty(oItemProperties, "Item", i - cProps + 1);
                 int id = (int)Com.getProperty(oProperty, "PropertyID");
                 Console.WriteLine(id);
 
@@ -227,7 +233,8 @@ namespace PeldeRen
                 // The ID goes in as its decimal string, "3088".
                 setValue(WiaProperties.WiaDpsDocumentHandlingSelect.ToString(), "1");
 
-            Com.invokeMethod(dialog, "ShowItemProperties ", new object[] { oItem, false });
+            if (showItemDialog)
+                Com.invokeMethod(dialog, "ShowItemProperties", new object[] { oItem, false });
 
             int nScanOK = 0;
             bool keepScanning = true;
@@ -286,11 +293,11 @@ namespace PeldeRen
                 catch (System.Exception e)
                 {
                     // If the error the code labels "Paper Empty" comes on the first feeder page,
-                    // the code switches to the flatbed by writing 0 and retries.
+                    // the code switches to the flatbed by writing 2 and retries.
                     if (nScanOK == 0 && e.Message.IndexOf(@"0x80210003", StringComparison.Ordinal) != -1 && useADF)
                     {
                         useADF = false;
-                        setValue(WiaProperties.WiaDpsDocumentHandlingSelect.ToString(), "0");
+                        setValue(WiaProperties.WiaDpsDocumentHandlingSelect.ToString(), "2");
                     }
                     else
                     {

@@ -240,6 +240,7 @@ namespace PeldeRen
                         }
                         if ((bool)Com.getProperty(obj2, "Connect"))
                         {
+                            Com.disposeObject(ref comAddIns);
                             return obj2;
                         }
                         Com.disposeObject(ref obj2);
@@ -262,7 +263,7 @@ namespace PeldeRen
         {
             try
             {
-                RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Office\Word\Addins\PeldeRen Word Add-In", true);
+                using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Office\Word\Addins\PeldeRen Word Add-In", true))
                 if (rk != null)
                 {
                     object obj_Value = rk.GetValue("LoadBehavior");

@@ -7,7 +7,7 @@ namespace PeldeRen.Wia
     /// The scanning entry of the page API, joined to WiaScanner: the device is chosen through
     /// WIA, the source given here is used, and the paths of the scanned JPEG files come back in
     /// scan order. WiaScanner scans the device's whole bed, the A4 extent it works with, and
-    /// shows no item dialog.
+    /// shows the item dialog only when asked.
     /// </summary>
     public class WiaWrapper
     {
@@ -15,7 +15,7 @@ namespace PeldeRen.Wia
 
         public List<string> Scan(PageSize pageSize, bool showItemDialog, int dpi, bool useAdf, bool duplex)
         {
-            return WiaScanner.Scan(dpi, dpi, useAdf).Cast<string>().ToList();
+            return WiaScanner.Scan(dpi, dpi, useAdf, showItemDialog).Cast<string>().ToList();
         }
     }
 }

@@ -112,10 +112,13 @@ namespace WIA
     {
         private readonly Device _device;
 
-        public Item(Device device)
+        public Item(Device device, Properties properties)
         {
             _device = device;
+            Properties = properties;
         }
+
+        public Properties Properties { get; }
 
         public ImageFile Transfer()
         {
@@ -145,8 +148,9 @@ namespace WIA
 
     /// <summary>
     /// The simulated scanner. The document handling select property (3088) chooses the feeder
-    /// (1) or the flatbed; the status property (3087) has its feed-ready bit set while the
-    /// feeder holds pages. An empty feeder answers the WIA paper-empty error.
+    /// (1) or the flatbed (2); the status property (3087) has its feed-ready bit set while the
+    /// feeder holds pages. An empty feeder answers the WIA paper-empty error. The resolution
+    /// (6147, 6148) is a property of the scanner's item, as in WIA.
     /// </summary>
     public class Device
     {
@@ -169,10 +173,8 @@ namespace WIA
                 _handlingStatus,
                 _handlingSelect,
                 new Property(3090, "Horizontal Optical Resolution", 600),
-                new Property(3091, "Vertical Optical Resolution", 600),
-                _horizontalResolution,
-                _verticalResolution);
-            Items = new Items(new Item(this));
+                new Property(3091, "Vertical Optical Resolution", 600));
+            Items = new Items(new Item(this, new Properties(_horizontalResolution, _verticalResolution)));
         }
 
         public string DeviceID => SimulatedDeviceId;

@@ -13,9 +13,9 @@ extern char **environ;
 
 typedef struct {
     intptr_t hIcon;
-    intptr_t iIcon;
+    int iIcon;
     uint32_t dwAttributes;
-    char szDisplayName[256];
+    char szDisplayName[260];
     char szTypeName[80];
 } SHFILEINFO;
 
