@@ -15,7 +15,7 @@ namespace PeldeRen.Tests
         /// </summary>
         private class PageEvents : FormMain
         {
-            public readonly ConcurrentQueue<Tuple<string, object>> Events = new ConcurrentQueue<Tuple<string, object>>();
+            public readonly ConcurrentQueue<Tuple<string, object>> Fired = new ConcurrentQueue<Tuple<string, object>>();
 
             public PageEvents(string[] args) : base(args)
             {
@@ -23,7 +23,7 @@ namespace PeldeRen.Tests
 
             public override void FireEventBackground(string name, object value)
             {
-                Events.Enqueue(Tuple.Create(name, value));
+                Fired.Enqueue(Tuple.Create(name, value));
                 base.FireEventBackground(name, value);
             }
         }
@@ -33,7 +33,7 @@ namespace PeldeRen.Tests
         /// </summary>
         private static string[] UploadEnds(FormMain main)
         {
-            return ((PageEvents)main).Events.Where(e => e.Item1 == "uploadProgress").Select(e => (string)((System.Collections.Generic.Dictionary<string, object>)e.Item2)["event"]).ToArray();
+            return ((PageEvents)main).Fired.Where(e => e.Item1 == "uploadProgress").Select(e => (string)((System.Collections.Generic.Dictionary<string, object>)e.Item2)["event"]).ToArray();
         }
 
         private static string NewFile(string content)
