@@ -20,6 +20,11 @@ namespace PeldeRen.Tests
     {
         private static string Text(string json) => JsonConvert.DeserializeObject<string>(json);
 
+        private static JObject DownloadFile(FormMain main, string url)
+        {
+            return JObject.Parse(App.Execute(main, "DownloadFile", new { Url = url }));
+        }
+
         [Fact]
         public void FilesAndFoldersAreCreatedCopiedMovedAndDeleted()
         {
@@ -144,7 +149,7 @@ namespace PeldeRen.Tests
             {
                 Assert.Equal("brief", File.ReadAllText(Text(App.Execute(main, "DownloadToTemp", new { Url = "brief.txt" }))));
 
-                var download = JObject.Parse(App.Execute(main, "DownloadFile", new { Url = "brief.txt" }));
+                var download = DownloadFile(main, "brief.txt");
                 Assert.True((bool)download["ok"]);
                 Assert.Equal("brief.txt", (string)download["fileName"]);
                 Assert.Equal("brief", File.ReadAllText((string)download["downloadedFile"]));
@@ -172,11 +177,6 @@ namespace PeldeRen.Tests
                 App.Execute(main, "PlaySound", new { Url = "bel.wav" });
                 Assert.Contains(server.Requests, r => r.Path == "/stukken/bel.wav");
             }, "stukken/");
-        }
-
-        private static JObject DownloadFile(FormMain main, string url)
-        {
-            return JObject.Parse(App.Execute(main, "DownloadFile", new { Url = url }));
         }
 
         [Fact]
