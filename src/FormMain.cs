@@ -445,7 +445,7 @@ namespace PeldeRen {
         }
 
         private void FormMain_Shown(object sender, EventArgs e) {
-            GlobalBrowserInfo.Browsers2[GetWindowId()] = new BrowserInfo { Handle = Handle };
+            GlobalBrowserInfo.BrowserInfos[GetWindowId()] = new BrowserInfo { Handle = Handle };
             BrowserScriptInvoker.updateTitle();
             // The screen offset is recorded after maximizing and before Start begins navigating.
             WindowState = FormWindowState.Maximized;

@@ -21,7 +21,7 @@ namespace PeldeRen.Browsers
         public static FormMain MainForm { get; set; }
         public static bool Quiting {  get; set;  }
         public static HashSet<BrowserBase> Browsers { get; set; } = new HashSet<BrowserBase>();
-        public static Dictionary<string, BrowserInfo> Browsers2 { get; set; } = new Dictionary<string, BrowserInfo>();
+        public static Dictionary<string, BrowserInfo> BrowserInfos { get; set; } = new Dictionary<string, BrowserInfo>();
         public static Rectangle MainOffset {  get; set;  }
         public static List<BrowserBase> BrowserFocus = new List<BrowserBase>();
         public static void OpenBrowser(BrowserBase browser)
@@ -45,7 +45,7 @@ namespace PeldeRen.Browsers
                 return;
 
             Browsers.Remove(browser);
-            Browsers2.Remove(browser.GetWindowId());
+            BrowserInfos.Remove(browser.GetWindowId());
             BrowserFocus.Remove(browser);
             
             var entry = browser.GetEntryLevelBrowser();
@@ -102,7 +102,7 @@ namespace PeldeRen.Browsers
 
         public static BrowserInfo GetBrowserInfoById(string windowId)
         {
-            return  Browsers2.TryGetValue(windowId, out var browserInfo) ?  browserInfo : null;
+            return  BrowserInfos.TryGetValue(windowId, out var browserInfo) ?  browserInfo : null;
         }
         public static Dictionary<BrowserBase, Stack<BrowserBase>> BrowserStack = new Dictionary<BrowserBase, Stack<BrowserBase>>();
 

@@ -2425,7 +2425,7 @@ namespace PeldeRen.Browsers {
             form.LogInformation("Form showed");
 
             if (parameters.Chrome) {
-                GlobalBrowserInfo.Browsers2[form.GetWindowId()] = new BrowserInfo() { Handle = form.Handle };
+                GlobalBrowserInfo.BrowserInfos[form.GetWindowId()] = new BrowserInfo() { Handle = form.Handle };
             }
 
             GlobalBrowserInfo.UpdateTaskBar(form);

@@ -38,7 +38,7 @@ namespace PeldeRen.Tests
             }
 
             GlobalBrowserInfo.Browsers.Clear();
-            GlobalBrowserInfo.Browsers2.Clear();
+            GlobalBrowserInfo.BrowserInfos.Clear();
             GlobalBrowserInfo.BrowserFocus.Clear();
             GlobalBrowserInfo.BrowserStack.Clear();
             Settings.Global = new Settings();
