@@ -585,7 +585,7 @@ namespace PeldeRen {
         /// The main window always reports this fixed id.
         /// </summary>
         public override string GetWindowId() {
-            return "MainId";
+            return GlobalBrowserInfo.MainId;
         }
 
         public override void ReloadBrowser() {

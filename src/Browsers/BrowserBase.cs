@@ -222,7 +222,7 @@ namespace PeldeRen.Browsers
 
             LogInformation($"Window IsClosed = true");
 
-            if (GetWindowId() == "MainId")
+            if (GetWindowId() == GlobalBrowserInfo.MainId)
             {
                 return;
             }
@@ -382,7 +382,7 @@ namespace PeldeRen.Browsers
         /// </summary>
         public void HandlePosition()
         {
-            if (GetWindowId() == "MainId")
+            if (GetWindowId() == GlobalBrowserInfo.MainId)
             {
                 return;
             }

@@ -96,7 +96,7 @@ namespace PeldeRen.Browsers {
                 return;
             }
 
-            foreach (var nextBrowser in GlobalBrowserInfo.Browsers.Where(x => x.GetWindowId() != "MainId").ToList()) {
+            foreach (var nextBrowser in GlobalBrowserInfo.Browsers.Where(x => x.GetWindowId() != GlobalBrowserInfo.MainId).ToList()) {
                 GlobalBrowserInfo.GetBrowserInfoById(nextBrowser.GetWindowId())?.Show();
             }
 
@@ -108,11 +108,11 @@ namespace PeldeRen.Browsers {
                 return;
             }
 
-            foreach (var nextBrowser in GlobalBrowserInfo.Browsers.Where(x => x.GetWindowId() != "MainId").ToList()) {
+            foreach (var nextBrowser in GlobalBrowserInfo.Browsers.Where(x => x.GetWindowId() != GlobalBrowserInfo.MainId).ToList()) {
                 GlobalBrowserInfo.GetBrowserInfoById(nextBrowser.GetWindowId())?.Hide();
             }
 
-            GlobalBrowserInfo.GetBrowserInfoById("MainId")?.Focus();
+            GlobalBrowserInfo.GetBrowserInfoById(GlobalBrowserInfo.MainId)?.Focus();
 
             ErrorState = true;
         }
@@ -2361,7 +2361,7 @@ namespace PeldeRen.Browsers {
 
             int x;
             int y;
-            if (parent.GetWindowId() == "MainId") {
+            if (parent.GetWindowId() == GlobalBrowserInfo.MainId) {
                 x = GlobalBrowserInfo.MainOffset.Top;
                 y = GlobalBrowserInfo.MainOffset.Left;
                 y += 147;
@@ -2399,7 +2399,7 @@ namespace PeldeRen.Browsers {
 
             form.Settings.Dimensions = new Rectangle(y, x, width, height);
 
-            if (parent.GetWindowId() != "MainId" && parameters.Maximized) {
+            if (parent.GetWindowId() != GlobalBrowserInfo.MainId && parameters.Maximized) {
                 form.WindowState = FormWindowState.Maximized;
             }
 
