@@ -163,7 +163,7 @@ namespace PeldeRen.Browsers
 
             // Pages may veto the close by returning JSON true; an empty or non-boolean answer lets
             // it proceed.
-            var eventResult = FireEvent("beforeChildWindowClose", GetWindowId());
+            var eventResult = FireEvent(ClientEvents.BeforeChildWindowClose, GetWindowId());
 
             if (string.IsNullOrEmpty(eventResult) == false)
             {
@@ -255,7 +255,7 @@ namespace PeldeRen.Browsers
                 }
 
                 var windowInfo = GlobalBrowserInfo.SharedBrowserObjectMethods.GetWindowInfo(this, null);
-                browserInfo?.FireEventBackground("childWindowClose", JsonConvert.SerializeObject(windowInfo));
+                browserInfo?.FireEventBackground(ClientEvents.ChildWindowClose, JsonConvert.SerializeObject(windowInfo));
 
                 if (SetFocusToParentOnClose)
                 {
@@ -504,7 +504,7 @@ namespace PeldeRen.Browsers
 
             _windowState = WindowState;
 
-            GlobalBrowserInfo.GetBrowserInfoById(GetWindowId())?.FireEventBackground("windowResize", GetWindowId());
+            GlobalBrowserInfo.GetBrowserInfoById(GetWindowId())?.FireEventBackground(ClientEvents.WindowResize, GetWindowId());
         }
 
         private const int WmSyscommand = 0x0112;
@@ -574,7 +574,7 @@ namespace PeldeRen.Browsers
                     if ((int) m.WParam >= 1000 && (int) m.WParam < 2000)
                     {
                         var browser = GlobalBrowserInfo.GetBrowserInfoById(GetWindowId());
-                        browser?.FireEventBackground("systemMenu", (int) m.WParam);
+                        browser?.FireEventBackground(ClientEvents.SystemMenu, (int) m.WParam);
                     }
 
                     break;

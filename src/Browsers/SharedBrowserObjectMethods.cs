@@ -308,7 +308,7 @@ namespace PeldeRen.Browsers {
                     var d = new Dictionary<string, object> {
                         ["index"] = i,
                     };
-                    GlobalBrowserInfo.GetBrowserInfoById(browser.GetWindowId())?.FireEventBackground("statusBarContextMenu", d);
+                    GlobalBrowserInfo.GetBrowserInfoById(browser.GetWindowId())?.FireEventBackground(BrowserBase.ClientEvents.StatusBarContextMenu, d);
                 }
             }
         }
@@ -2050,7 +2050,7 @@ namespace PeldeRen.Browsers {
                 ["filesize"]     = _total.ToString("0", CultureInfo.InvariantCulture),
                 ["sentbytes"]    = _sent.ToString("0", CultureInfo.InvariantCulture),
             };
-            GlobalBrowserInfo.GetBrowserInfoById(((BrowserBase)e.UserState).GetWindowId())?.FireEventBackground("uploadDone", d);
+            GlobalBrowserInfo.GetBrowserInfoById(((BrowserBase)e.UserState).GetWindowId())?.FireEventBackground(BrowserBase.ClientEvents.UploadProgress, d);
         }
 
         private void WebClientOnUploadFileCompleted(object sender, UploadFileCompletedEventArgs uploadFileCompletedEventArgs) {
@@ -2062,7 +2062,7 @@ namespace PeldeRen.Browsers {
                 ["sentbytes"]    = _sent.ToString("0", CultureInfo.InvariantCulture),
             };
             var browser = (BrowserBase)uploadFileCompletedEventArgs.UserState;
-            GlobalBrowserInfo.GetBrowserInfoById(browser.GetWindowId())?.FireEventBackground("uploadProgress", d);
+            GlobalBrowserInfo.GetBrowserInfoById(browser.GetWindowId())?.FireEventBackground(BrowserBase.ClientEvents.UploadCompleted, d);
             ((WebClient)sender).Dispose();
             browser.WebClient = null;
             _sent             = 0;
