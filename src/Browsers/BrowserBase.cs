@@ -407,7 +407,7 @@ namespace PeldeRen.Browsers
         {
             // Enables or disables the close entry of the system menu according to
             // Settings.Closable.
-            SystemMenu.EnableMenuItem(SystemMenu.GetSystemMenu(Handle, false), SC_CLOSE, Settings.Closable ? 0 : 1);
+            SystemMenu.EnableMenuItem(SystemMenu.GetSystemMenu(Handle, false), SC_CLOSE, Settings.Closable ? SystemMenu.MfEnabled : SystemMenu.MfGreyed);
         }
 
         private void _closeTimer_Tick(object sender, EventArgs e)

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using PeldeRen.Message;
 
 namespace PeldeRen.Browsers
 {
@@ -64,24 +65,23 @@ namespace PeldeRen.Browsers
             // WM_APP (0x8000) starts the range of application-defined messages. wParam carries the
             // event id and lParam its argument. SendMessage blocks until the target window has
             // handled it.
-            var WM_APP = 0x8000;
-            SendMessage(Handle, WM_APP, new IntPtr(eventId), new IntPtr(state));
+            SendMessage(Handle, AppMessage.WmApp, new IntPtr(eventId), new IntPtr(state));
         }
 
         public void CloseDialog(bool directClose = false)
         {
-            SendMessage(1, directClose ? 1 : 0);
+            SendMessage(AppMessage.DialogClose, directClose ? 1 : 0);
         }
 
         public void SetWindowState(FormWindowState state)
         {
             // Normal=0, Minimized=1, Maximized=2.
-            SendMessage(2, (int)state);
+            SendMessage(AppMessage.SetWindowState, (int)state);
         }
 
         public void EnableBrowser()
         {
-            SendMessage(3);
+            SendMessage(AppMessage.EnableBrowser);
         }
 
         public void FireEventBackground(string eventName, dynamic data)
@@ -98,17 +98,17 @@ namespace PeldeRen.Browsers
                 },
             });
 
-            SendMessage(4, id);
+            SendMessage(AppMessage.CrossThreadMessage, id);
         }
 
         public void Hide()
         {
-            SendMessage(6);
+            SendMessage(AppMessage.Hide);
         }
 
         public void Show()
         {
-            SendMessage(7);
+            SendMessage(AppMessage.Show);
         }
     }
 
