@@ -231,7 +231,7 @@ namespace PeldeRen
             useADF = useADF && feederAvailable;
             if (useADF)
                 // The ID goes in as its decimal string, "3088".
-                setValue(WiaProperties.WiaDpsDocumentHandlingSelect.ToString(), "1");
+                setValue(WiaProperties.WiaDpsDocumentHandlingSelect.ToString(), WIA_DPS_DOCUMENT_HANDLING_SELECT.FEEDER.ToString());
 
             if (showItemDialog)
                 Com.invokeMethod(dialog, "ShowItemProperties", new object[] { oItem, false });
@@ -279,7 +279,7 @@ namespace PeldeRen
                     tempStream.Dispose();
 
                     // Scanning stops after one page unless the feeder is used. With the feeder it
-                    // continues while bit 0 of the status property is set; continue with
+                    // continues while FEED_READY is set in the status property; continue with
                     // keepScanning false exits the loop.
                     keepScanning = false;
 
@@ -287,7 +287,7 @@ namespace PeldeRen
                         continue;
 
                     uint dpsStatus = System.Convert.ToUInt32(Com.getProperty(documentHandlingStatus, "Value"));
-                    if ((dpsStatus & 1u) != 0)
+                    if ((dpsStatus & WIA_DPS_DOCUMENT_HANDLING_STATUS.FEED_READY) != 0)
                         keepScanning = true;
                 }
                 catch (System.Exception e)
@@ -297,7 +297,7 @@ namespace PeldeRen
                     if (nScanOK == 0 && e.Message.IndexOf(@"0x80210003", StringComparison.Ordinal) != -1 && useADF)
                     {
                         useADF = false;
-                        setValue(WiaProperties.WiaDpsDocumentHandlingSelect.ToString(), "2");
+                        setValue(WiaProperties.WiaDpsDocumentHandlingSelect.ToString(), WIA_DPS_DOCUMENT_HANDLING_SELECT.FLATBED.ToString());
                     }
                     else
                     {
