@@ -69,11 +69,11 @@ namespace PeldeRen
                     Type typeFromProgID = Type.GetTypeFromProgID("Word.Application");
                     if(typeFromProgID == null) return null;
                     m_Word = Activator.CreateInstance(typeFromProgID);
-                    IConnectionPointContainer streamAsObject = m_Word as IConnectionPointContainer;
+                    IConnectionPointContainer connectionPointContainer = m_Word as IConnectionPointContainer;
                     Guid riid = new Guid("000209FE-0000-0000-C000-000000000046");
                     // The cookie from Advise is kept so release can Unadvise this same connection
                     // point.
-                    streamAsObject.FindConnectionPoint(ref riid, out connectionPoint);
+                    connectionPointContainer.FindConnectionPoint(ref riid, out connectionPoint);
                     sink = new ApplicationEvents2_SinkHelper();
                     connectionPoint.Advise(sink, out sinkCookie);
                     return m_Word;
@@ -143,10 +143,10 @@ namespace PeldeRen
 
         public static void quit()
         {
-            object obj2 = getWordApplication(false);
-            if (obj2 != null)
+            object application = getWordApplication(false);
+            if (application != null)
             {
-                Com.invokeMethod(obj2, "Quit", new object[] { missing, missing, missing });
+                Com.invokeMethod(application, "Quit", new object[] { missing, missing, missing });
                 Thread.Sleep(500);
                 dispose();
             }
@@ -159,8 +159,8 @@ namespace PeldeRen
             {
                 // The argument is inverted: setting as default sends DoNotSetAsSysDefault = 0, and
                 // otherwise it sends 1.
-                int num = bSetAsDefault ? 0 : 1;
-                object[] rgValues = new object[] { szPrinter, num };
+                int doNotSetAsSysDefault = bSetAsDefault ? 0 : 1;
+                object[] rgValues = new object[] { szPrinter, doNotSetAsSysDefault };
                 string[] rgNames = new string[] { "Printer", "DoNotSetAsSysDefault" };
                 // Runs through WordBasic with named arguments, so the names must stay in the same
                 // order as the values.
@@ -176,12 +176,12 @@ namespace PeldeRen
         public static void print(int nAmmount, bool collate = false)
         {
             Log.Information("Word: Print ammount: {0}", nAmmount);
-            object obj2 = getWordApplication(false);
-            if (obj2 != null)
+            object application = getWordApplication(false);
+            if (application != null)
             {
                 // The arguments are positional: Background = false, the 8th is Copies and the 12th
                 // is Collate.
-                Com.invokeMethod(obj2, "PrintOut", new object[] { false, missing, missing, missing, missing, missing, missing, nAmmount, missing, missing, missing, collate, missing, missing, missing, missing, missing, missing, missing });
+                Com.invokeMethod(application, "PrintOut", new object[] { false, missing, missing, missing, missing, missing, missing, nAmmount, missing, missing, missing, collate, missing, missing, missing, missing, missing, missing, missing });
                 // Polls until Word reports no background print jobs. There is no timeout.
                 while (((int)Com.getProperty(m_Word, "BackgroundPrintingStatus")) > 0)
                 {
@@ -202,48 +202,48 @@ namespace PeldeRen
                 // Runs before getWordApplication so that an instance started by that call sees the
                 // corrected LoadBehavior.
                 ReEnableAddIn();
-                object obj3 = getWordApplication();
-                if (obj3 != null)
+                object application = getWordApplication();
+                if (application != null)
                 {
-                    object obj2 = null;
-                    object comAddIns = Com.getProperty(obj3, "COMAddIns");
+                    object addIn = null;
+                    object comAddIns = Com.getProperty(application, "COMAddIns");
                     if (comAddIns != null)
                     {
-                        int num = (int)Com.getProperty(comAddIns, "Count");
+                        int count = (int)Com.getProperty(comAddIns, "Count");
                         // COM collections are 1-based, so i runs from 1 to Count.
-                        for (int i = 1; i <= num; i++)
+                        for (int i = 1; i <= count; i++)
                         {
-                            object obj4 = Com.invokeMethod(comAddIns, "Item", new object[] { i });
-                            if (string.Compare((string)Com.getProperty(obj4, "Description"), szName, StringComparison.InvariantCultureIgnoreCase) == 0)
+                            object item = Com.invokeMethod(comAddIns, "Item", new object[] { i });
+                            if (string.Compare((string)Com.getProperty(item, "Description"), szName, StringComparison.InvariantCultureIgnoreCase) == 0)
                             {
-                                obj2 = obj4;
+                                addIn = item;
                                 break;
                             }
                             // Non-matching items are released as the loop goes; only the match is
                             // kept.
-                            Com.disposeObject(ref obj4);
+                            Com.disposeObject(ref item);
                         }
-                        if (obj2 == null)
+                        if (addIn == null)
                         {
                             Com.disposeObject(ref comAddIns);
                             return null;
                         }
-                        if (!((bool)Com.getProperty(obj2, "Connect")))
+                        if (!((bool)Com.getProperty(addIn, "Connect")))
                         {
                             // The deadline is 5 seconds with 100 ms sleeps, so about 50 polls of
                             // Connect.
                             DateTime time = DateTime.Now.Add(new TimeSpan(0, 0, 5));
-                            while ((time >= DateTime.Now) && !((bool)Com.getProperty(obj2, "Connect")))
+                            while ((time >= DateTime.Now) && !((bool)Com.getProperty(addIn, "Connect")))
                             {
                                 Thread.Sleep(100);
                             }
                         }
-                        if ((bool)Com.getProperty(obj2, "Connect"))
+                        if ((bool)Com.getProperty(addIn, "Connect"))
                         {
                             Com.disposeObject(ref comAddIns);
-                            return obj2;
+                            return addIn;
                         }
-                        Com.disposeObject(ref obj2);
+                        Com.disposeObject(ref addIn);
                         Com.disposeObject(ref comAddIns);
                     }
                 }
@@ -287,55 +287,55 @@ namespace PeldeRen
         /// </summary>
         public static int checkAddIn(object szName)
         {
-            int num = -1;
+            int result = -1;
             try
             {
                 ReEnableAddIn();
-                object obj3 = getWordApplication();
-                if (obj3 != null)
+                object application = getWordApplication();
+                if (application != null)
                 {
-                    object obj2 = null;
-                    object comAddIns = Com.getProperty(obj3, "COMAddIns");
+                    object addIn = null;
+                    object comAddIns = Com.getProperty(application, "COMAddIns");
                     if (comAddIns != null)
                     {
-                        int num2 = (int)Com.getProperty(comAddIns, "Count");
-                        for (int i = 1; i <= num2; i++)
+                        int count = (int)Com.getProperty(comAddIns, "Count");
+                        for (int i = 1; i <= count; i++)
                         {
-                            object obj4 = Com.invokeMethod(comAddIns, "Item", new object[] { i });
-                            if (string.Compare((string)Com.getProperty(obj4, "Description"), (string)szName, StringComparison.InvariantCultureIgnoreCase) == 0)
+                            object item = Com.invokeMethod(comAddIns, "Item", new object[] { i });
+                            if (string.Compare((string)Com.getProperty(item, "Description"), (string)szName, StringComparison.InvariantCultureIgnoreCase) == 0)
                             {
-                                obj2 = obj4;
+                                addIn = item;
                                 break;
                             }
-                            Com.disposeObject(ref obj4);
+                            Com.disposeObject(ref item);
                         }
-                        if (obj2 == null)
+                        if (addIn == null)
                         {
                             Com.disposeObject(ref comAddIns);
-                            return num;
+                            return result;
                         }
-                        if (!((bool)Com.getProperty(obj2, "Connect")))
+                        if (!((bool)Com.getProperty(addIn, "Connect")))
                         {
                             DateTime time = DateTime.Now.Add(new TimeSpan(0, 0, 5));
-                            while ((time >= DateTime.Now) && !((bool)Com.getProperty(obj2, "Connect")))
+                            while ((time >= DateTime.Now) && !((bool)Com.getProperty(addIn, "Connect")))
                             {
                                 Thread.Sleep(100);
                             }
                         }
-                        if ((bool)Com.getProperty(obj2, "Connect"))
+                        if ((bool)Com.getProperty(addIn, "Connect"))
                         {
-                            num = 0;
+                            result = 0;
                         }
                         else
                         {
-                            num = 2;
+                            result = 2;
                         }
-                        Com.disposeObject(ref obj2);
+                        Com.disposeObject(ref addIn);
                         Com.disposeObject(ref comAddIns);
                     }
                     else
                     {
-                        num = 1;
+                        result = 1;
                     }
                 }
             }
@@ -343,7 +343,7 @@ namespace PeldeRen
             {
                 Log.Error(exception.Message);
             }
-            return num;
+            return result;
         }
 
         /// <summary>
@@ -354,13 +354,13 @@ namespace PeldeRen
         {
             public static object invokeMember(string szMember, string[] rgNames, object[] rgValues)
             {
-                object obj2 = Word.getWordApplication(false);
-                if (obj2 == null)
+                object application = Word.getWordApplication(false);
+                if (application == null)
                 {
                     return null;
                 }
-                object obj3 = Com.getProperty(obj2, "WordBasic", null);
-                return obj3.GetType().InvokeMember(szMember, BindingFlags.InvokeMethod, null, obj3, rgValues, null, null, rgNames);
+                object wordBasic = Com.getProperty(application, "WordBasic", null);
+                return wordBasic.GetType().InvokeMember(szMember, BindingFlags.InvokeMethod, null, wordBasic, rgValues, null, null, rgNames);
             }
         }
 
@@ -378,9 +378,9 @@ namespace PeldeRen
                 object collection = Word.document.collection;
                 // The arguments are positional: the 3rd is ReadOnly = false and the 12th is
                 // Visible = true.
-                object obj4 = Com.invokeMethod(collection, "Open", new object[] { szFile, Word.missing, false, Word.missing, Word.missing, Word.missing, Word.missing, Word.missing, Word.missing, Word.missing, Word.missing, true, Word.missing, Word.missing, Word.missing, Word.missing });
+                object document = Com.invokeMethod(collection, "Open", new object[] { szFile, Word.missing, false, Word.missing, Word.missing, Word.missing, Word.missing, Word.missing, Word.missing, Word.missing, Word.missing, true, Word.missing, Word.missing, Word.missing, Word.missing });
                 Com.disposeObject(ref collection);
-                return obj4;
+                return document;
             }
 
             public static object collection
@@ -397,13 +397,13 @@ namespace PeldeRen
                 get
                 {
                     object collection = Word.document.collection;
-                    object obj3 = Com.getProperty(collection, "Count");
-                    if (obj3 == null)
+                    object documentCount = Com.getProperty(collection, "Count");
+                    if (documentCount == null)
                     {
                         return 0;
                     }
                     Com.disposeObject(ref collection);
-                    return (int)obj3;
+                    return (int)documentCount;
                 }
             }
 
@@ -436,10 +436,10 @@ namespace PeldeRen
         {
             public static void moveToBegin()
             {
-                object obj2 = Word.getWordApplication(false);
-                if (obj2 != null)
+                object application = Word.getWordApplication(false);
+                if (application != null)
                 {
-                    object selection = Com.getProperty(obj2, "Selection");
+                    object selection = Com.getProperty(application, "Selection");
                     if (selection != null)
                     {
                         // Collapses the selection to position 0, the start of the document.
