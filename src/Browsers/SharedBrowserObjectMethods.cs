@@ -135,9 +135,9 @@ namespace PeldeRen.Browsers {
         }
 
         public int MessageBox(BrowserBase browser, MessageBoxParameters parameters) {
-            var reg    = $"SOFTWARE\\PeldeRen\\{browser.GetUrl().Host}\\MessageBox\\";
-            var reg2   = false;
-            var uriUrl = browser.GetUrl();
+            var reg       = $"SOFTWARE\\PeldeRen\\{browser.GetUrl().Host}\\MessageBox\\";
+            var keyExists = false;
+            var uriUrl    = browser.GetUrl();
             if (uriUrl.AbsolutePath == "/Framework/Runtime/Query/Query.asp") {
                 reg += $"Query\\{uriUrl.GetQueryStringValue("datasource") ?? "unknown"}\\";
             }
@@ -164,7 +164,7 @@ namespace PeldeRen.Browsers {
 
                 using (var key = Registry.CurrentUser.OpenSubKey(reg, true)) {
                     if (key is { }) {
-                        reg2 = true;
+                        keyExists = true;
                         if (Keyboard.IsKeyDown(Keys.ControlKey) == false) {
                             if (key.GetValue("Value") is { } value) {
                                 return (int)Enum.Parse(typeof(InformationBoxResult), (string)value);
@@ -183,7 +183,7 @@ namespace PeldeRen.Browsers {
             var cultureInfo = Thread.CurrentThread.CurrentUICulture;
             Thread.CurrentThread.CurrentUICulture = new CultureInfo("nl-NL");
 
-            var result2 = InformationBox.Show(parameters.Text, out var check, parameters.Title, "", "", InformationBoxInitialization.FromParametersOnly, parameters.Buttons, parameters.Icon, null, parameters.DefaultButton
+            var answer = InformationBox.Show(parameters.Text, out var check, parameters.Title, "", "", InformationBoxInitialization.FromParametersOnly, parameters.Buttons, parameters.Icon, null, parameters.DefaultButton
                 , parameters.CustomButtons, InformationBoxButtonsLayout.GroupMiddle, InformationBoxAutoSizeMode.MinimumHeight, InformationBoxPosition.CenterOnParent, false, HelpNavigator.TableOfContents, cb
                 , InformationBoxStyle.Standard, null, null, InformationBoxTitleIconStyle.None, null, null, null, null, InformationBoxBehavior.Modal, null, InformationBoxOpacity.NoFade, browser, InformationBoxOrder.Default);
 
@@ -203,19 +203,19 @@ namespace PeldeRen.Browsers {
                             key.SetValue("Type", parameters.Type);
                         }
 
-                        key.SetValue("Value", result2);
+                        key.SetValue("Value", answer);
                     }
                 }
                 else {
                     if (check == CheckState.Unchecked) {
-                        if (reg2) {
+                        if (keyExists) {
                             Registry.CurrentUser.DeleteSubKeyTree(reg);
                         }
                     }
                 }
             }
 
-            return (int)result2;
+            return (int)answer;
         }
 
         public int AddSystemMenu(BrowserBase browser, AddSystemMenuParameters parameters) {
@@ -650,8 +650,7 @@ namespace PeldeRen.Browsers {
 
                 var myEncoderParameters = new EncoderParameters(1);
                 myEncoderParameters.Param[0] = myEncoderParameter;
-                var encoderParameters = myEncoderParameters;
-                img.Save(path, oCodec, encoderParameters);
+                img.Save(path, oCodec, myEncoderParameters);
             }
         }
 
@@ -1005,8 +1004,8 @@ namespace PeldeRen.Browsers {
             browser.LogInformation("Print Word, printer: {0}", parameters.Printer);
 
             if (parameters.Background) {
-                var t1 = new Thread(() => { PrintWordBackground(browser, parameters); });
-                t1.Start();
+                var thread = new Thread(() => { PrintWordBackground(browser, parameters); });
+                thread.Start();
                 return;
             }
 
@@ -1180,16 +1179,16 @@ namespace PeldeRen.Browsers {
             return d;
         }
 
-        private static void OpenPrinterPropertiesDialog(BrowserBase settings, PrinterSettings printerSettings) {
+        private static void OpenPrinterPropertiesDialog(BrowserBase browser, PrinterSettings printerSettings) {
 
             IntPtr hDevMode = printerSettings.GetHdevmode(printerSettings.DefaultPageSettings);
 
             IntPtr pDevMode = GlobalLock(hDevMode);
 
-            int sizeNeeded = DocumentProperties(settings.Handle, IntPtr.Zero, printerSettings.PrinterName, pDevMode, ref pDevMode, 0);
+            int sizeNeeded = DocumentProperties(browser.Handle, IntPtr.Zero, printerSettings.PrinterName, pDevMode, ref pDevMode, 0);
             IntPtr devModeData = Marshal.AllocHGlobal(sizeNeeded);
 
-            DocumentProperties(settings.Handle, IntPtr.Zero, printerSettings.PrinterName, devModeData, ref pDevMode, 14);
+            DocumentProperties(browser.Handle, IntPtr.Zero, printerSettings.PrinterName, devModeData, ref pDevMode, 14);
 
             GlobalUnlock(hDevMode);
 
@@ -1799,7 +1798,7 @@ namespace PeldeRen.Browsers {
                     return null;
                 }
 
-                return parameters.MultiSelect ? dialog.FileNames : (object)dialog.FileName;
+                return parameters.MultiSelect ? dialog.FileNames : dialog.FileName;
             }
         }
 
@@ -2359,13 +2358,13 @@ namespace PeldeRen.Browsers {
                 height = 480;
             }
 
-            int x;
-            int y;
+            int top;
+            int left;
             if (parent.GetWindowId() == GlobalBrowserInfo.MainId) {
-                x = GlobalBrowserInfo.MainOffset.Top;
-                y = GlobalBrowserInfo.MainOffset.Left;
-                y += 147;
-                x += 2;
+                top = GlobalBrowserInfo.MainOffset.Top;
+                left = GlobalBrowserInfo.MainOffset.Left;
+                left += 147;
+                top += 2;
                 if (parameters.Maximized) {
                     width  = GlobalBrowserInfo.MainOffset.Width - 145;
                     height = GlobalBrowserInfo.MainOffset.Height;
@@ -2384,20 +2383,19 @@ namespace PeldeRen.Browsers {
                 var screen       = Screen.FromControl(parent);
                 var parentRect   = parent.RectangleToScreen(parent.ClientRectangle);
                 var childPoint   = new Point(parentRect.X + parent.Width / 2 - width / 2, parentRect.Y + parent.Height / 2 - height / 2);
-                var screenPoint2 = screen;
-                if (childPoint.Y < screenPoint2.WorkingArea.Top) {
-                    childPoint.Y = screenPoint2.WorkingArea.Top;
+                if (childPoint.Y < screen.WorkingArea.Top) {
+                    childPoint.Y = screen.WorkingArea.Top;
                 }
 
-                if (childPoint.X < screenPoint2.WorkingArea.Left) {
-                    childPoint.X = screenPoint2.WorkingArea.Left;
+                if (childPoint.X < screen.WorkingArea.Left) {
+                    childPoint.X = screen.WorkingArea.Left;
                 }
 
-                x = childPoint.Y;
-                y = childPoint.X;
+                top = childPoint.Y;
+                left = childPoint.X;
             }
 
-            form.Settings.Dimensions = new Rectangle(y, x, width, height);
+            form.Settings.Dimensions = new Rectangle(left, top, width, height);
 
             if (parent.GetWindowId() != GlobalBrowserInfo.MainId && parameters.Maximized) {
                 form.WindowState = FormWindowState.Maximized;
