@@ -19,7 +19,7 @@ namespace PeldeRen
         private string Check;
         private Guid? Key;
 
-        private bool KillItWithFire;
+        private bool CloseWhenShown;
 
         private System.ComponentModel.IContainer components;
         private Button button1;
@@ -42,24 +42,22 @@ namespace PeldeRen
             Value = test;
             Target = target;
 
-            using (var _ = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\PeldeRen\\Keys"))
+            using (var store = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\PeldeRen\\Keys"))
             {
-                if (_ != null)
+                if (store != null)
                 {
-                    var Key = _.GetValue(this.Key.Value.ToString("N")) as string;
+                    var storedKey = store.GetValue(this.Key.Value.ToString("N")) as string;
 
-                    if (!string.IsNullOrEmpty(Key))
+                    if (!string.IsNullOrEmpty(storedKey))
                     {
-                        string EncryptionKey = Key;
-
-                        var salted = Security.encrypt(Value.ToString(), EncryptionKey);
-                        var test2 = Convert.toBase64(salted);
+                        var salted = Security.encrypt(Value.ToString(), storedKey);
+                        var encryptedTest = Convert.toBase64(salted);
 
                         // A remembered key that no longer reproduces Check is ignored, and the
                         // user must type the key.
-                        if (test2 == Check)
+                        if (encryptedTest == Check)
                         {
-                            this.EncryptionKey = Key;
+                            this.EncryptionKey = storedKey;
 
                             Clipboard.SetText(Security.decrypt(System.Convert.FromBase64String(target), this.EncryptionKey));
 
@@ -67,7 +65,7 @@ namespace PeldeRen
 
                             // Close cannot run inside the constructor, so the Shown handler closes
                             // the form once it appears.
-                            KillItWithFire = true;
+                            CloseWhenShown = true;
 
                             return;
                         }
@@ -84,26 +82,26 @@ namespace PeldeRen
             {
                 // With salt "s", the key is the SHA-256 hex of "s|" followed by the 64-character
                 // hex hash of the typed text.
-                string _EncryptionKey = Cryptography.SHA256.GetHashString(Salt + "|" + Cryptography.SHA256.GetHashString(textBoxKey.Text));
+                string key = Cryptography.SHA256.GetHashString(Salt + "|" + Cryptography.SHA256.GetHashString(textBoxKey.Text));
 
-                var salted = Security.encrypt(Value, _EncryptionKey);
-                var test2 = Convert.toBase64(salted);
+                var salted = Security.encrypt(Value, key);
+                var encryptedTest = Convert.toBase64(salted);
 
-                if (test2 != Check)
+                if (encryptedTest != Check)
                 {
                     MessageBox.Show("Encryptiewachtwoord is onjuist", "Ongeldig wachtwoord", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
                     return;
                 }
 
-                EncryptionKey = _EncryptionKey;
+                EncryptionKey = key;
             }
 
             if (checkBoxStore.Checked)
             {
-                using (var _ = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\PeldeRen\\Keys"))
+                using (var store = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\PeldeRen\\Keys"))
                 {
-                    _.SetValue(Key.Value.ToString("N"), EncryptionKey);
+                    store.SetValue(Key.Value.ToString("N"), EncryptionKey);
                 }
             }
 
@@ -116,7 +114,7 @@ namespace PeldeRen
 
         private void FormCopyPassword_Shown(object sender, EventArgs e)
         {
-            if (KillItWithFire)
+            if (CloseWhenShown)
             {
                 Close();
             }

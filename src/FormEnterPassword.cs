@@ -83,11 +83,7 @@ namespace PeldeRen
 					// name the store step in button1_Click writes.
 					var value = store.GetValue( Key.Value.ToString( "N" ) ) as String;
 					if ( !String.IsNullOrEmpty( value ) ) {
-						//Remark: There is some arcane stuff going on here, we use a variable that is deliberately stringly typed
-						// and assign it a string, to later on check to see that we are not reusing a byte array for a string.
-						// After all these tricks, we are still not sure if the Garbage Collector can actually remove the variable.
-						Object EncryptionKeyTypeAgnosticObject = value;
-						var encryptedValue = Security.encrypt( Value.ToString( ), ( String ) EncryptionKeyTypeAgnosticObject );
+						var encryptedValue = Security.encrypt( Value.ToString( ), value );
 						Result = Convert.toBase64( encryptedValue );
 						// A stored key is used only if it reproduces Check from the test value.
 						// Otherwise the user must type the key.
