@@ -892,9 +892,9 @@ namespace PeldeRen
 		public static long getFreeSpace(string szPath) {
 			// DriveInfo accepts a drive letter or root and rejects UNC paths. A drive that is not
 			// ready, such as an empty removable drive, reports 0.
-			DriveInfo dir = new DriveInfo(szPath);
-			if (dir.IsReady) {
-				return dir.AvailableFreeSpace;
+			DriveInfo drive = new DriveInfo(szPath);
+			if (drive.IsReady) {
+				return drive.AvailableFreeSpace;
 			}
 
 			return 0;

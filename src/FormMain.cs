@@ -174,18 +174,18 @@ namespace PeldeRen {
         /// </summary>
         private void FormMain_FormClosed(object sender, FormClosedEventArgs e) {
             // Closing the app, delete temporary files
-            var otherHybridProcessActive = true;
+            var noOtherHybridProcessActive = true;
             var currentProcess = Process.GetCurrentProcess();
             foreach (var p in Process.GetProcesses()) {
                 if (p.ProcessName != currentProcess.ProcessName || p.Id == currentProcess.Id) {
                     continue;
                 }
 
-                otherHybridProcessActive = false;
+                noOtherHybridProcessActive = false;
                 break;
             }
 
-            if (otherHybridProcessActive) {
+            if (noOtherHybridProcessActive) {
                 FileSystem.clearTemp();
             }
 

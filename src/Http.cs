@@ -52,8 +52,8 @@ namespace PeldeRen
 		public static string GetFileNameFromResponse(HttpWebResponse response)
 		{
 			var filename = "";
-			var CDfilename = response.Headers.Get("X-Hybid-SaaS-Filename");
-			if (CDfilename != null) return FileSystem.safeFilename(CDfilename);
+			var headerFileName = response.Headers.Get("X-Hybid-SaaS-Filename");
+			if (headerFileName != null) return FileSystem.safeFilename(headerFileName);
 			string[] cdParts = response.Headers.Get("Content-Disposition")?.Split(';');
 			if (cdParts != null && cdParts.Length >= 2 &&
 				(cdParts[0].Trim().ToLower() == "attachment" || cdParts[0].Trim().ToLower() == "inline"))
@@ -108,10 +108,10 @@ namespace PeldeRen
 							System.Windows.Forms.MessageBoxIcon.Warning);
 
 						// Open instellingen
-						using (FormSettings fb = new FormSettings())
+						using (FormSettings formSettings = new FormSettings())
 						{
-							fb.ShowTab = FormSettings.Tab.Proxy;
-							fb.ShowDialog();						
+							formSettings.ShowTab = FormSettings.Tab.Proxy;
+							formSettings.ShowDialog();						
 						}
 					}
 				}
@@ -293,10 +293,10 @@ namespace PeldeRen
 						file = FileSystem.getTempFileUsingFilename(filename);
 						if (wc.ResponseHeaders["Content-Length"] != null)
 						{
-							long sizett = 0;
-							long.TryParse(wc.ResponseHeaders["Content-Length"], out sizett);
-							if (sizett > 0)
-								size = sizett;
+							long contentLength = 0;
+							long.TryParse(wc.ResponseHeaders["Content-Length"], out contentLength);
+							if (contentLength > 0)
+								size = contentLength;
 							var freeSpace = FileSystem.getFreeSpace(file);
 							if (size > freeSpace)
 								throw new Exception("There is not enough free-space to download this file");

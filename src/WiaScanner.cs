@@ -202,21 +202,21 @@ namespace PeldeRen
             // matched by name, so the match depends on the names the driver reports.
             for (int i2 = 0; i2 < cProps; i2++)
             {
-                object oProperty2 = Com.getProperty(oProperties, "Item", i2 + 1);
-                int id = (int)Com.getProperty(oProperty2, "PropertyID");
-                string name = (string)Com.getProperty(oProperty2, "Name");
-                object value = Com.getProperty(oProperty2, "Value");
+                object oProperty = Com.getProperty(oProperties, "Item", i2 + 1);
+                int id = (int)Com.getProperty(oProperty, "PropertyID");
+                string name = (string)Com.getProperty(oProperty, "Name");
+                object value = Com.getProperty(oProperty, "Value");
                 Console.WriteLine("{0} - {1}: {2}", id, name, value);
 
                 if (!name.Equals("Page Size"))
                 {
                     if (name.Equals("Horizontal Optical Resolution"))
                     {
-                        Com.setProperty(oProperty2, "Value", hDpi);
+                        Com.setProperty(oProperty, "Value", hDpi);
                     }
                     else if (name.Equals("Vertical Optical Resolution"))
                     {
-                        Com.setProperty(oProperty2, "Value", vDpi);
+                        Com.setProperty(oProperty, "Value", vDpi);
                     }
                 }
 

@@ -148,21 +148,21 @@ namespace PeldeRen.Browsers
 
         public static string MakeUrlLocal(BrowserBase browser, string szPath, string szExtension = null)
         {
-            Uri uri1 = new Uri(browser.GetUrl(), szPath);
+            Uri uri = new Uri(browser.GetUrl(), szPath);
 
-            if (!uri1.IsFile)
+            if (!uri.IsFile)
             {
-                string download = FileSystem.getTempFileUsingUri(uri1, szExtension);
+                string download = FileSystem.getTempFileUsingUri(uri, szExtension);
 
                 using (WebClient wc = new WebClient())
                 {
-                    wc.DownloadFile(uri1, download);
+                    wc.DownloadFile(uri, download);
                 }
                 szPath = download;
             }
             else
             {
-                szPath = uri1.LocalPath;
+                szPath = uri.LocalPath;
             }
 
             return szPath;
