@@ -12,8 +12,7 @@ namespace PeldeRen {
             // ceil(3.33) = 4 groups, so 16 characters, padding included.
             char[] base64CharArray = new Char[(int)(Math.Ceiling(data.Length / 3d) * 4d)];
             System.Convert.ToBase64CharArray(data, 0, data.Length, base64CharArray, 0);
-            string base64String = new string(base64CharArray);
-            return base64String;
+            return new string(base64CharArray);
         }
 
         /// <summary>

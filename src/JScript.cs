@@ -35,8 +35,7 @@ namespace PeldeRen
             }
             catch (System.Runtime.InteropServices.COMException e)
             {
-                string szException = e.Message;
-                Console.WriteLine(string.Format("Property '{0}', exception: {1}", szProperty, szException));
+                Console.WriteLine(string.Format("Property '{0}', exception: {1}", szProperty, e.Message));
                 return null;
             }
         }
@@ -201,7 +200,7 @@ namespace PeldeRen
             DateTime javaScriptDateStartingPoint = new DateTime(1970, 1, 1, 0, 0, 0, 0);
             // Converts to UTC first because script dates count milliseconds from the 1970 UTC
             // epoch; one second after that point gives 1000.
-            TimeSpan dtAsTicksRelativeToJsStartingPoint = new TimeSpan(((DateTime)dt).ToUniversalTime().Ticks - javaScriptDateStartingPoint.Ticks);
+            TimeSpan dtAsTicksRelativeToJsStartingPoint = new TimeSpan(dt.ToUniversalTime().Ticks - javaScriptDateStartingPoint.Ticks);
             return Microsoft.JScript.GlobalObject.Date.CreateInstance(dtAsTicksRelativeToJsStartingPoint.TotalMilliseconds);
 
         }
