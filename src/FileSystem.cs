@@ -143,7 +143,7 @@ namespace PeldeRen
 		}
 
 		/// <summary>
-		/// Stellt fest, ob das 체bergebene Verzeichnis existiert.
+		/// Stellt fest, ob das übergebene Verzeichnis existiert.
 		/// </summary>
 		/// <param name="szDirectory">Name des Verzeichnisses</param>
 		/// <returns>true, wenn ein Verzeichnis mit dem Namen existiert</returns>
@@ -245,7 +245,7 @@ namespace PeldeRen
 
 
 		/// <summary>
-		/// Pr체ft ob die gegebene Datei existiert.
+		/// Prüft ob die gegebene Datei existiert.
 		/// </summary>
 		/// <param name="szFile">Name der Datei</param>
 		/// <returns></returns>
@@ -703,7 +703,7 @@ namespace PeldeRen
 		}
 
 		/// <summary>
-		/// Pr체ft, ob eine Datei gelockt ist
+		/// Prüft, ob eine Datei gelockt ist
 		/// </summary>
 		/// <param name="szFile">Dateiname</param>
 		/// <returns>True, wenn die Datei gelockt ist</returns>
