@@ -1822,8 +1822,7 @@ namespace PeldeRen.Browsers {
                     dialog.InitialDirectory = initialDirectory;
                 }
 
-                var title = parameters.Title;
-                dialog.Title = title;
+                dialog.Title = parameters.Title;
 
                 var result = dialog.ShowDialog();
                 if (result == DialogResult.OK) {
