@@ -44,14 +44,15 @@ namespace PeldeRen.Browsers
                 throw new System.EntryPointNotFoundException();
             }
 
+            var parameterInfos = methodInfo.GetParameters();
             object deserializedParameters = null;
             try
             {
                 // A null parameters string passes null as the second argument rather than failing;
                 // a method taking only the browser ignores the parameters.
-                if (parameters != null && methodInfo.GetParameters().Length == 2)
+                if (parameters != null && parameterInfos.Length == 2)
                 {
-                    deserializedParameters = JsonConvert.DeserializeObject(parameters, methodInfo.GetParameters()[1].ParameterType);
+                    deserializedParameters = JsonConvert.DeserializeObject(parameters, parameterInfos[1].ParameterType);
                 }
             }
             catch (Exception e)
@@ -62,7 +63,7 @@ namespace PeldeRen.Browsers
 
             // Methods declaring only the browser parameter get a one-element array; any other
             // count is passed two arguments.
-            object[] methodParameters = methodInfo.GetParameters().Length == 2
+            object[] methodParameters = parameterInfos.Length == 2
                     ? new object[] { browser, deserializedParameters } 
                     : new object[] { browser };
             var result = methodInfo.Invoke(GlobalBrowserInfo.SharedBrowserObjectMethods, methodParameters);
