@@ -649,24 +649,19 @@ namespace PeldeRen
 			System.IO.FileInfo[] files = directory.GetFiles();
 			System.IO.DirectoryInfo[] directories = directory.GetDirectories();
 
-			try {
-				// Target paths put targetDir in place of sourceDir at the start of each file path.
-				// Any exception ends the copy and goes on to the caller.
-				foreach (string szFile in System.IO.Directory.GetFiles(sourceDir)) {
-					System.IO.FileInfo fi = new System.IO.FileInfo(szFile);
-					System.IO.FileInfo targetFile = new System.IO.FileInfo(targetDir + szFile.Substring(sourceDir.Length));
+			// Target paths put targetDir in place of sourceDir at the start of each file path.
+			// Any exception ends the copy and goes on to the caller.
+			foreach (string szFile in System.IO.Directory.GetFiles(sourceDir)) {
+				System.IO.FileInfo fi = new System.IO.FileInfo(szFile);
+				System.IO.FileInfo targetFile = new System.IO.FileInfo(targetDir + szFile.Substring(sourceDir.Length));
 
-					ensureDirectory(getFolderName(targetFile.FullName));
-					System.IO.File.Copy(fi.FullName, targetFile.FullName, overwrite);
-				}
-
-				for (int i = 0; i < directories.Length; i++) {
-					createDirectory(targetDir + "\\" + directories[i].Name);
-					copyRecursive(directories[i].FullName, targetDir + "\\" + directories[i].Name, overwrite);
-				}
+				ensureDirectory(getFolderName(targetFile.FullName));
+				System.IO.File.Copy(fi.FullName, targetFile.FullName, overwrite);
 			}
-			catch (Exception) {
-				throw;
+
+			for (int i = 0; i < directories.Length; i++) {
+				createDirectory(targetDir + "\\" + directories[i].Name);
+				copyRecursive(directories[i].FullName, targetDir + "\\" + directories[i].Name, overwrite);
 			}
 		}
 
