@@ -179,8 +179,7 @@ namespace PeldeRen.Browsers
                     {
                                 if (args.Error != null || args.Cancelled)
                                 {
-                                    MessageBox.Show("Er is een fout opgetreden tijdens het opvragen van de remote support applicatie", "PeldeRen", MessageBoxButtons.OK,
-                                        MessageBoxIcon.Error);
+                                    ShowRemoteSupportError();
                                     return;
                                 }
                                 KillTeamviewer();
@@ -191,8 +190,7 @@ namespace PeldeRen.Browsers
                 }
                 catch (Exception)
                 {
-                    MessageBox.Show("Er is een fout opgetreden tijdens het opvragen van de remote support applicatie", "PeldeRen", MessageBoxButtons.OK,
-                        MessageBoxIcon.Error);
+                    ShowRemoteSupportError();
                 }
             }
         }
@@ -209,8 +207,7 @@ namespace PeldeRen.Browsers
                     {
                             if (args.Error != null || args.Cancelled)
                             {
-                                MessageBox.Show("Er is een fout opgetreden tijdens het opvragen van de remote support applicatie", "PeldeRen", MessageBoxButtons.OK,
-                                    MessageBoxIcon.Error);
+                                ShowRemoteSupportError();
                                 return;
                             }
                             KillTeamviewer();
@@ -222,10 +219,15 @@ namespace PeldeRen.Browsers
                 }
                 catch (Exception)
                 {
-                    MessageBox.Show("Er is een fout opgetreden tijdens het opvragen van de remote support applicatie", "PeldeRen", MessageBoxButtons.OK,
-                        MessageBoxIcon.Error);
+                    ShowRemoteSupportError();
                 }
             }
+        }
+
+        private static void ShowRemoteSupportError()
+        {
+            MessageBox.Show("Er is een fout opgetreden tijdens het opvragen van de remote support applicatie", "PeldeRen", MessageBoxButtons.OK,
+                MessageBoxIcon.Error);
         }
 
         private static void KillTeamviewer()
